@@ -98,7 +98,7 @@ public class GameManager : MonoBehaviour {
     // Server-side Ad controls
     private float countDownToPollServer = 0.1f;
 
-    private static readonly string URL_SERVER_BASE = "http://www.examplestudio.example/Block64/";
+    private static readonly string URL_SERVER_BASE = System.Environment.GetEnvironmentVariable("URL_SERVER_BASE") ?? "http://www.examplestudio.example/Block64/";
     private static readonly string PHP_BASE_DATA_v_1_1 = "block64_v1_1.php";
     private bool isServerDataUpdated;
     // End Server-side Ad Controls
@@ -1002,7 +1002,7 @@ public class GameManager : MonoBehaviour {
 
     public void HandleTaps(Collider2D[] colliders, Vector2 hitPoint) {
         // Capture optional single tile as well.
-        if (this.theUI.activePanelType == UI_2D.ActivePanelType.NONE) {
+        if (this.theUI.activePanelType == UI_2D.ActiveUpgradePanel.NONE) {
             bool foundPlaceable = false;
             Collider2D foundSingleTile = null;
             // The first placeable hit wins the tap. A single tile is acted on only when no
