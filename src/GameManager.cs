@@ -456,6 +456,7 @@ public class GameManager : MonoBehaviour {
             }
 
             GooglePlayConnection.instance.addEventListener("player_connected", OnEventGooglePlayConnected);
+            GooglePlayConnection.instance.addEventListener("player_disconnected", OnEventGooglePlayDisconnected);
 
             GooglePlayConnection.instance.connect();
 

@@ -1058,6 +1058,7 @@ public class TileManager : MonoBehaviour
                     pieceValueTargetAdd += gm.upgradeDiamondRate1.curValue / 100f;
                     pieceValueTargetAdd += gm.upgradeDiamondRate2.curValue / 100f;
                     pieceValueTargetAdd += gm.upgradeDiamondRate3.curValue / 100f;
+                    pieceValueTargetAdd += gm.upgradeDiamondRate4.curValue / 100f;
 
                     // Example: 1 per piece with upgrades totalling 50 gives 1.5 per piece, so a
                     // gap of 15 runs out after 10 pieces instead of 15.
@@ -1066,7 +1067,7 @@ public class TileManager : MonoBehaviour
                     {
                         randomishNumPiecesBetweenDiamondsLastIndex++;
                         // Wraps at the end of the table. After HandleUpgradedDiamondRate sets the
-                        // index to Length, this step brings it back to 0.
+                        // index to Length - 1, this step brings it back to 0.
                         randomishNumPiecesBetweenDiamondsLastIndex %= randomishNumPiecesBetweenDiamonds.Length;
                         numPiecesUntilNextDiamond = randomishNumPiecesBetweenDiamonds[randomishNumPiecesBetweenDiamondsLastIndex];
 
@@ -1097,12 +1098,12 @@ public class TileManager : MonoBehaviour
 
     /// <summary>
     /// Starts a short gap of 2 to 5 pieces, because the upper bound of the int Range is excluded.
-    /// Setting the index to Length makes the next refill start at entry 0.
+    /// Setting the index to Length - 1 makes the next refill start at entry 0.
     /// </summary>
     public void HandleUpgradedDiamondRate()
     {
         numPiecesUntilNextDiamond = UnityEngine.Random.Range(2, 6);
-        randomishNumPiecesBetweenDiamondsLastIndex = randomishNumPiecesBetweenDiamonds.Length;
+        randomishNumPiecesBetweenDiamondsLastIndex = randomishNumPiecesBetweenDiamonds.Length - 1;
     }
 
     public void HandleUnlockedDiagonals()
@@ -2402,6 +2403,7 @@ public class TileManager : MonoBehaviour
         {
             // That's a pretty magical statement. We fetched the placeable tapped.
             curDraggingPlaceable = got;
+            isCurrentlyDragging = true;
 
             // But we need to make sure that the size of the dragged piece is considered
             float dragYOffsetPlus = dragYOffset + (curDraggingPlaceable.numVertTiles - 1) * 0.5f;
@@ -2451,6 +2453,7 @@ public class TileManager : MonoBehaviour
             // End the dragged placement and ont raise the flag for a new attempt at placement.
             dropHighlight.Hide();
             curDraggingPlaceable = null;
+            isCurrentlyDragging = false;
             dragLastLegalSnapX = -1;
             dragLastLegalSnapY = -1;
         }
@@ -2969,9 +2972,9 @@ public class TileManager : MonoBehaviour
             // Finally, hide the hand away, and give it a start delay and start over.
             else
             {
-                // The last stage holds at the end point for the travel time before the loop starts
+                // The last stage holds at the end point for the end hold time before the loop starts
                 // again.
-                if (tutorialAnimCurTime >= tutorialAnimTravelTime)
+                if (tutorialAnimCurTime >= tutorialAnimEndHoldTime)
                 {
                     // Set it back at the start
                     tutorialHand.transform.localPosition = tutorialHandStartPos;

@@ -468,6 +468,9 @@ public class UI_2D : MonoBehaviour
 
 	public void DEBUG_EndGameAndReset()
 	{
+		upgradeGeneral.ClearLists();
+		upgradeSkins.ClearLists();
+		upgradeShop.ClearLists();
 	}
 	public void DEBUG_HackPlusDiamonds()
 	{

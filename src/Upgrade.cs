@@ -272,6 +272,7 @@ public class Upgrade : MonoBehaviour
 		bool hasUpgraded = true;
 		
 		gm.theUI.lastKnownPressedUpgradeButtonPos = buttonPos;
+		lastKnownButtonPos = buttonPos;
 		gm.theUI.lastUpgradedMenuType = myMenuType;
 		
 		if(this.myType == UpgradeType.SPECIAL_REVIEW_BUTTON)
