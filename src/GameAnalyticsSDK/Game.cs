@@ -1,0 +1,11 @@
+namespace GameAnalyticsSDK
+{
+	public class Game
+	{
+
+		public Game(string name){
+			Name = name;
+		}
+		public string Name {get; private set;}
+	}
+}
