@@ -1,0 +1,240 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// One test per playing job (DESIGN.md jobs 1-8): start, play, drag and drop, clear and score,
+/// deal again, gems, game over and zap.
+/// </summary>
+public class PlayJobTests
+{
+    // Job 1: the main menu comes up with its music, the one-time IAP notice, sign-in, ads, store and server poll.
+    [Fact]
+    public void StartBringsUpTheMainMenuAndTheServices()
+    {
+        GameManager gm = null;
+        int hitsBefore = Sim.ServerHits;
+        string printed = Sim.Printed(() => { gm = Sim.Start(); Sim.Run(2f); });
+        for (int i = 0; i < 200 && Sim.ServerHits == hitsBefore; i++)
+        {
+            Thread.Sleep(10);
+        }
+
+        Assert.True(gm.theUI.menuStartBtn.gameObject.activeInHierarchy);
+        Assert.Equal(gm.audioManager.mainMenuMusic, gm.audioSourceMusic.clip);
+        Assert.True(gm.audioSourceMusic.isPlaying);
+        Assert.Single(Regex.Matches(printed, @"\[popup\] Block 64! IAP Notice"));
+        Assert.True(gm.androidIsGooglePlayConnected);
+        Assert.True(UnityEngine.Advertisements.Advertisement.isReady());
+        Assert.Equal("$0.99", gm.upgradeIAPDiamonds1.IAP_price);
+        Assert.True(Sim.ServerHits > hitsBefore);
+        Assert.DoesNotContain("IAP Notice", Sim.Printed(() => { Sim.Restart(); Sim.Run(2f); }));
+    }
+
+    // Job 2: the first game is the tutorial (plus-shaped board, one 2x2 piece, the hand), which the
+    // square clears for 100 points; a later game deals three pieces on the whole board.
+    [Fact]
+    public void FirstGameIsTheTutorialAndLaterGamesDealThree()
+    {
+        GameManager gm = Sim.StartGame(Sim.Start());
+        TileManager tm = gm.tileManager;
+        for (int x = 0; x < 8; x++)
+        {
+            for (int y = 0; y < 8; y++)
+            {
+                bool inPlus = x == 3 || x == 4 || y == 3 || y == 4;
+                bool middle = (x == 3 || x == 4) && (y == 3 || y == 4);
+                Assert.Equal(inPlus, tm.theTiles[x, y].mySprite.enabled);
+                Assert.Equal(inPlus && !middle, tm.theTiles[x, y].isFilled);
+            }
+        }
+        Assert.True(tm.placeables[0].isHidden && tm.placeables[2].isHidden);
+        Assert.Equal(PlaceableType.TYPE.FOUR_SQUARE, tm.placeables[1].myType.myType);
+        Assert.True(tm.tutorialHand.enabled);
+
+        Sim.DropPiece(gm, 1, 3, 3);
+        Assert.Equal(100f, tm.gameScore);
+
+        gm = LaterGame();
+        Assert.All(gm.tileManager.placeables, p => Assert.False(p.isHidden));
+        Assert.All(gm.tileManager.theTiles.Cast<TileSingle>(), t => Assert.True(t.CanFill()));
+    }
+
+    // Job 3: a legal drop fills the cells under the piece; an illegal one sends it back to its slot
+    // with the error sound and fills nothing.
+    [Fact]
+    public void DropFillsWhereLegalAndSendsThePieceBackWhereNot()
+    {
+        GameManager gm = LaterGame();
+        TileManager tm = gm.tileManager;
+        SetPiece(tm, 0, PlaceableType.TYPE.FOUR_SQUARE);
+        SetPiece(tm, 1, PlaceableType.TYPE.FOUR_SQUARE);
+        Fill(tm, 6, 6);
+
+        Sim.DropPiece(gm, 0, 0, 0);
+        Assert.True(tm.placeables[0].isHidden);
+        Assert.True(tm.theTiles[0, 0].isFilled && tm.theTiles[1, 0].isFilled && tm.theTiles[0, 1].isFilled && tm.theTiles[1, 1].isFilled);
+
+        Sim.DropPiece(gm, 1, 5, 5);
+        Assert.Equal(tm.audioPlacedError, gm.audioSourceDefault.lastOneShot);
+        Assert.False(tm.placeables[1].isHidden);
+        Assert.Equal(tm.placeables[1].posTargetUnselected, tm.placeables[1].transform.localPosition);
+        Assert.False(tm.theTiles[5, 5].isFilled || tm.theTiles[6, 5].isFilled || tm.theTiles[5, 6].isFilled);
+    }
+
+    // Job 4: a full row clears for scoreForNumRows[0] points, the score text follows, and passing
+    // the first threshold reports the first achievement.
+    [Fact]
+    public void FullRowClearsScoresAndReportsTheAchievement()
+    {
+        GameManager gm = LaterGame();
+        TileManager tm = gm.tileManager;
+        SetPiece(tm, 0, PlaceableType.TYPE.ONE);
+        for (int x = 1; x < 8; x++)
+        {
+            Fill(tm, x, 0);
+        }
+        tm.gameScore = 95f;
+
+        Sim.DropPiece(gm, 0, 0, 0);
+        Assert.Equal(95f + tm.scoreForNumRows[0], tm.gameScore);
+        Assert.All(tm.theTiles.Cast<TileSingle>(), t => Assert.False(t.isFilled));
+        Assert.Equal("105", gm.theUI.scoreTextNew.text);
+        Assert.Contains(GardavioUtils.ACHIEVEMENT_ID_1, Sim.Printed(() => GooglePlayManager.instance.showAchievementsUI()));
+    }
+
+    // Job 5: placing the last of the three pieces brings a new set of three.
+    [Fact]
+    public void PlacingTheLastOfThreePiecesDealsANewSet()
+    {
+        GameManager gm = LaterGame();
+        TileManager tm = gm.tileManager;
+        for (int slot = 0; slot < 3; slot++)
+        {
+            SetPiece(tm, slot, PlaceableType.TYPE.ONE);
+        }
+
+        Sim.DropPiece(gm, 0, 0, 0);
+        Sim.DropPiece(gm, 1, 2, 0);
+        Assert.True(tm.placeables[0].isHidden && tm.placeables[1].isHidden);
+        Sim.DropPiece(gm, 2, 4, 0);
+        Assert.All(tm.placeables, p => Assert.False(p.isHidden));
+        Assert.True(tm.theTiles[0, 0].isFilled && tm.theTiles[2, 0].isFilled && tm.theTiles[4, 0].isFilled);
+    }
+
+    // Job 6: a gem on a dealt piece moves to the board cell it lands on; clearing that line credits
+    // the gem and the gem text shows the new count.
+    [Fact]
+    public void GemMovesToTheBoardAndClearingItsLineCreditsIt()
+    {
+        GameManager gm = LaterGame();
+        TileManager tm = gm.tileManager;
+        SetPiece(tm, 0, PlaceableType.TYPE.ONE, tm.GetNextAvailableDiamond(), 0);
+        SetPiece(tm, 1, PlaceableType.TYPE.ONE);
+        for (int x = 1; x < 7; x++)
+        {
+            Fill(tm, x, 0);
+        }
+
+        Sim.DropPiece(gm, 0, 0, 0);
+        Assert.NotNull(tm.theTiles[0, 0].myDiamond);
+        Assert.Null(tm.placeables[0].myAttachedDiamond);
+
+        Sim.DropPiece(gm, 1, 7, 0);
+        Sim.Run(2f);
+        Assert.Equal(1, gm.diamondsCurrent);
+        Assert.Null(tm.theTiles[0, 0].myDiamond);
+        Assert.True(gm.theUI.diamondText.gameObject.activeInHierarchy);
+        Assert.Equal("1", gm.theUI.diamondText.text);
+    }
+
+    // Job 7: with no legal move and no zaps the game ends: the end menu shows SCORE/HIGH, the
+    // leaderboard gets the score and the high score is kept across a restart.
+    [Fact]
+    public void NoLegalMoveEndsTheGameAndKeepsTheHighScore()
+    {
+        GameManager gm = LaterGame();
+        TileManager tm = gm.tileManager;
+        Assert.Equal(0, gm.numZapsCurrent);
+        tm.gameScore = 150f;
+        for (int slot = 0; slot < 3; slot++)
+        {
+            SetPiece(tm, slot, PlaceableType.TYPE.FOUR_SQUARE);
+        }
+        // Everything but the diagonal: no full line and no 2x2 gap.
+        for (int x = 0; x < 8; x++)
+        {
+            for (int y = 0; y < 8; y++)
+            {
+                if (x != y)
+                {
+                    Fill(tm, x, y);
+                }
+            }
+        }
+
+        Sim.Run(6f);
+        Assert.False(gm.tileGameIsActive);
+        Assert.All(tm.placeables, p => Assert.True(p.isHidden));
+        Assert.Equal("SCORE  150", gm.theUI.ballEndGameScoreCurrent.text);
+        Assert.Equal("HIGH  150", gm.theUI.ballEndGameScoreHigh.text);
+        Assert.True(gm.theUI.menuStartBtn.gameObject.activeInHierarchy);
+        Assert.Contains(GardavioUtils.ANDROID_LEADERBOARD_MAIN_ID + " 150", Sim.Printed(() => GooglePlayManager.instance.showLeaderBoardsUI()));
+
+        gm = Sim.Restart();
+        Assert.Equal(150f, gm.scoreHigh);
+        Assert.Equal("HIGH  150", gm.theUI.ballEndGameScoreHigh.text);
+    }
+
+    // Job 8: the zap button enters block-destroy mode; tapping a filled tile clears it with the
+    // glass explosion and uses the zap.
+    [Fact]
+    public void ZapClearsATappedTileAndUsesOneZap()
+    {
+        GameManager gm = Sim.Start();
+        gm.upgradeZap1.numTimesUpgraded = 1;
+        gm.tileManager.isTutorialCompleted = true;
+        Sim.StartGame(gm);
+        Sim.Run(1.5f);
+        TileManager tm = gm.tileManager;
+        Fill(tm, 2, 2);
+        Assert.Equal(1, gm.numZapsCurrent);
+
+        Sim.Click(gm.theUI.blockDestroyButtonRoot.GetComponent<Button>());
+        Assert.True(gm.theUI.blockDestroyActive);
+        Vector3 tap = Sim.ToScreen(gm, tm.theTiles[2, 2].transform.position);
+        Input.SetMouse(tap.x, tap.y, true);
+        EngineHost.Frame(Sim.Step);
+        Input.SetMouse(tap.x, tap.y, false);
+        EngineHost.Frame(Sim.Step);
+
+        Assert.False(tm.theTiles[2, 2].isFilled);
+        Assert.Equal(0, gm.numZapsCurrent);
+        Assert.True(tm.explodeGlassEffects[0].isActive);
+        Assert.False(gm.theUI.blockDestroyActive);
+        Assert.False(gm.theUI.blockDestroyButtonRoot.gameObject.activeInHierarchy);
+    }
+
+    // A game after the tutorial, with its three pieces settled in their slots.
+    private static GameManager LaterGame()
+    {
+        GameManager gm = Sim.Start();
+        gm.tileManager.isTutorialCompleted = true;
+        Sim.StartGame(gm);
+        Sim.Run(1.5f);
+        return gm;
+    }
+
+    private static void SetPiece(TileManager tm, int slot, PlaceableType.TYPE type, TileDiamond gem = null, int gemIndex = -1)
+    {
+        tm.placeables[slot].ChangeToNewType(tm.GetPlaceableTypeFromEnum(type), gem, gemIndex);
+    }
+
+    private static void Fill(TileManager tm, int x, int y)
+    {
+        tm.theTiles[x, y].FillWithColor(Color.white, PlaceableType.TYPE.ONE);
+    }
+}
