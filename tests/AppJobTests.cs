@@ -91,6 +91,18 @@ public class AppJobTests
         Assert.InRange(gm.adTimerCountdown, 90f, 370f);
     }
 
+    // Job 7: the eighth finished game asks for a rating instead of showing a timed ad.
+    [Fact]
+    public void EighthGameAsksForARatingInsteadOfAnAd()
+    {
+        GameManager gm = Sim.StartGame(Sim.Start());
+        gm.tileGameNumGamesPlayed = 7;
+        gm.adTimerCountdown = 0f;
+        string printed = Sim.Printed(() => EndGame(gm));
+        Assert.Contains("[popup] Did you know?", printed);
+        Assert.DoesNotContain("[ad]", printed);
+    }
+
     // Job 17: the server's ad settings replace the defaults: after the next timed ad the timer
     // rearms from the server's 120 s interval (plus up to 40 s), not the default 330 s.
     [Fact]
