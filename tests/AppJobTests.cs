@@ -18,15 +18,15 @@ public class AppJobTests
     [Fact]
     public void FreeGemsCooldownRunsOnWhileTheAppIsClosed()
     {
-        GameManager gm = OpenShopTab(WithGemsEarned(Sim.Start()));
-        Sim.Click(PanelOf(gm, gm.upgradeFreeDiamonds).uiButton);
+        GameManager gm = OpenShopTab(Sim.WithGems(20));
+        Sim.Click(Sim.Panel(gm, gm.upgradeFreeDiamonds).uiButton);
 
         // Closed for 20 minutes: the saved time is rewound as the game stores it.
         EngineHost.Pause(true);
         float now = GardavioUtils.ComputeCrudeSecsFromTime(DateTime.Now);
         PlayerPrefsFast.SetFloat(GardavioUtils.PLAYER_PREF_LAST_TIME, now - 20f * 60f);
         gm = OpenShopTab(Sim.Start(true));
-        Assert.Equal("Ready in\n10 mins\n", PanelOf(gm, gm.upgradeFreeDiamonds).uiButtonText.text);
+        Assert.Equal("Ready in\n10 mins\n", Sim.Panel(gm, gm.upgradeFreeDiamonds).uiButtonText.text);
     }
 
     // Job 16: Rate and More open the store pages; past the first achievement score the
@@ -132,7 +132,7 @@ public class AppJobTests
     [Fact]
     public void EscapeClosesTheShopThenQuits()
     {
-        GameManager gm = WithGemsEarned(Sim.Start());
+        GameManager gm = Sim.WithGems(20);
         Sim.Click(gm.theUI.menuShopBtn);
         PressEscape(0.3f);
         Assert.False(gm.theUI.upgradePanelRootNew.gameObject.activeSelf);
@@ -227,9 +227,9 @@ public class AppJobTests
     {
         GameManager gm = Sim.Start();
         gm.tileGameNumGamesPlayed = 3;
-        gm = WithGemsEarned(gm);
+        gm = Sim.WithGems(20, gm);
         Sim.Click(gm.theUI.menuShopBtn);
-        Sim.Click(PanelOf(gm, gm.upgradeZap1).uiButton);
+        Sim.Click(Sim.Panel(gm, gm.upgradeZap1).uiButton);
         Sim.Click(gm.theUI.upgradeClickOffMenuButton);
 
         gm.DEBUG_EndGameAndReset();
@@ -238,18 +238,10 @@ public class AppJobTests
         Sim.Click(gm.theUI.menuShopBtn);
         List<Upgrade> listed = gm.theUI.upgradePanels.Where(p => p.gameObject.activeSelf).Select(p => p.myUpgrade).ToList();
         Assert.Equal(listed.Distinct().Count(), listed.Count);
-        Assert.Equal("3", PanelOf(gm, gm.upgradeZap1).uiButtonText.text);
+        Assert.Equal("3", Sim.Panel(gm, gm.upgradeZap1).uiButtonText.text);
     }
 
     // Helpers.
-
-    // Saves 20 gems earned and restarts, so the main menu offers the shop.
-    private static GameManager WithGemsEarned(GameManager gm)
-    {
-        gm.diamondsCurrent = 20;
-        gm.diamondsMaxEverEarned = 20;
-        return Sim.Restart();
-    }
 
     private static GameManager WithHighScore(float score)
     {
@@ -263,11 +255,6 @@ public class AppJobTests
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.tabsState1ShopButton);
         return gm;
-    }
-
-    private static UI_UpgradePanel PanelOf(GameManager gm, Upgrade upgrade)
-    {
-        return gm.theUI.upgradePanels.Single(p => p.gameObject.activeSelf && p.myUpgrade == upgrade);
     }
 
     private static void PressEscape(float seconds)

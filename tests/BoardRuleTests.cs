@@ -35,7 +35,7 @@ public class BoardRuleTests
         gm.tileManager.isTutorialCompleted = true;
         Sim.Click(gm.theUI.menuStartBtn);
         TileManager tm = gm.tileManager;
-        TilePlaceable piece = Hold(tm, SetPiece(tm, 0, type, true));
+        TilePlaceable piece = Hold(tm, Sim.SetPiece(tm, 0, type, true));
         List<(int x, int y)> cells = DrawnCells(piece);
         int left = -cells.Min(c => c.x), right = 7 - cells.Max(c => c.x);
         int bottom = -cells.Min(c => c.y), top = 7 - cells.Max(c => c.y);
@@ -46,7 +46,7 @@ public class BoardRuleTests
             Assert.False(tm.CheckIfLegalAndFill(at.x, at.y == bottom ? at.y - 1 : at.y + 1, false));
             foreach ((int x, int y) c in cells)
             {
-                Fill(tm, at.x + c.x, at.y + c.y);
+                Sim.Fill(tm, at.x + c.x, at.y + c.y);
                 Assert.False(tm.CheckIfLegalAndFill(at.x, at.y, false));
                 tm.theTiles[at.x + c.x, at.y + c.y].MarkAsUnfilled(Color.gray);
                 expected.Add((at.x + c.x, at.y + c.y));
@@ -65,7 +65,7 @@ public class BoardRuleTests
     public void ShapeHasALegalMoveOnlyWhileItsCellsAreFree(PlaceableType.TYPE type)
     {
         TileManager tm = Sim.Start().tileManager;
-        TilePlaceable piece = SetPiece(tm, 0, type, false);
+        TilePlaceable piece = Sim.SetPiece(tm, 0, type);
         List<(int x, int y)> cells = DrawnCells(piece);
         int right = 7 - cells.Max(c => c.x), top = 7 - cells.Max(c => c.y);
         foreach ((int x, int y) at in new[] { (-cells.Min(c => c.x), -cells.Min(c => c.y)), (right, top) })
@@ -76,7 +76,7 @@ public class BoardRuleTests
             }
             cells.ForEach(c => tm.theTiles[at.x + c.x, at.y + c.y].MarkAsUnfilled(Color.gray));
             Assert.True(tm.DoesPlaceableHaveAnyLegalMoves(piece));
-            Fill(tm, at.x + cells[0].x, at.y + cells[0].y);
+            Sim.Fill(tm, at.x + cells[0].x, at.y + cells[0].y);
             Assert.Equal(type == PlaceableType.TYPE.ONE, tm.DoesPlaceableHaveAnyLegalMoves(piece));
         }
     }
@@ -92,21 +92,21 @@ public class BoardRuleTests
     [InlineData(PlaceableType.TYPE.FIVE, 1, 1, 3, 3, 8)]
     public void LinesClearForComboPointsAndCreditGemsTimesLines(PlaceableType.TYPE type, int x, int y, int n, int tier, int gems)
     {
-        GameManager gm = LaterGame(Sim.Start());
+        GameManager gm = Sim.LaterGame(Sim.Start());
         TileManager tm = gm.tileManager;
-        TilePlaceable piece = SetPiece(tm, 0, type, false);
+        TilePlaceable piece = Sim.SetPiece(tm, 0, type);
         for (int i = 0; i < n; i++)
         {
             for (int j = 0; j < 8; j++)
             {
-                Fill(tm, i, j);
-                Fill(tm, j, i);
+                Sim.Fill(tm, i, j);
+                Sim.Fill(tm, j, i);
             }
         }
         DrawnCells(piece).ForEach(c => tm.theTiles[x + c.x, y + c.y].MarkAsUnfilled(Color.gray));
         tm.theTiles[7, 0].AttachDiamond(tm.GetNextAvailableDiamond());
         tm.theTiles[0, 7].AttachDiamond(tm.GetNextAvailableDiamond());
-        Fill(tm, 5, 5);
+        Sim.Fill(tm, 5, 5);
 
         Sim.DropPiece(gm, 0, x, y);
         Assert.Equal(tm.scoreForNumRows[tier], tm.gameScore);
@@ -121,16 +121,16 @@ public class BoardRuleTests
     [InlineData(false, false)]
     public void FullDiagonalClearsOnlyWhenBought(bool bought, bool antiDiagonal)
     {
-        GameManager gm = WithGems(12);
+        GameManager gm = Sim.WithGems(12);
         if (bought)
         {
             Buy(gm, gm.upgradeDiagonals);
         }
-        TileManager tm = LaterGame(gm).tileManager;
-        SetPiece(tm, 0, PlaceableType.TYPE.ONE, false);
+        TileManager tm = Sim.LaterGame(gm).tileManager;
+        Sim.SetPiece(tm, 0, PlaceableType.TYPE.ONE);
         for (int i = 1; i < 8; i++)
         {
-            Fill(tm, i, antiDiagonal ? 7 - i : i);
+            Sim.Fill(tm, i, antiDiagonal ? 7 - i : i);
         }
 
         Sim.DropPiece(gm, 0, 0, antiDiagonal ? 7 : 0);
@@ -148,14 +148,14 @@ public class BoardRuleTests
     [InlineData(1, true, "1 6 13 18")]
     public void GemsRideDealtPiecesOnTheSchedule(int gamesPlayed, bool startBonus, string expected)
     {
-        GameManager gm = WithGems(4);
+        GameManager gm = Sim.WithGems(4);
         gm.tileGameNumGamesPlayed = gamesPlayed;
         if (startBonus)
         {
             Buy(gm, gm.upgradeStartBonus1);
         }
 
-        Assert.Equal(expected, string.Join(" ", GemPieces(LaterGame(gm), 6)));
+        Assert.Equal(expected, string.Join(" ", GemPieces(Sim.LaterGame(gm), 6)));
     }
 
     // Buying gem rates 1-4 gives 2 per piece (each rate counts, 4 included) and the next refill
@@ -163,14 +163,14 @@ public class BoardRuleTests
     [Fact]
     public void GemRatesSpeedGemsAndRestartTheGapTable()
     {
-        GameManager gm = WithGems(70);
+        GameManager gm = Sim.WithGems(70);
         gm.tileGameNumGamesPlayed = 1;
         foreach (Upgrade rate in new[] { gm.upgradeDiamondRate1, gm.upgradeDiamondRate2, gm.upgradeDiamondRate3, gm.upgradeDiamondRate4 })
         {
             Buy(gm, rate);
         }
 
-        List<int> gems = GemPieces(LaterGame(gm), 8);
+        List<int> gems = GemPieces(Sim.LaterGame(gm), 8);
         Assert.Equal(new[] { 2, 4, 3 }, new[] { gems[1] - gems[0], gems[2] - gems[1], gems[3] - gems[2] });
     }
 
@@ -241,58 +241,37 @@ public class BoardRuleTests
 
     // Helpers.
 
-    // A game after the tutorial.
-    private static GameManager LaterGame(GameManager gm)
-    {
-        gm.tileManager.isTutorialCompleted = true;
-        return Sim.StartGame(gm);
-    }
-
     // A later game where no piece fits: three FIVEs on a checkerboard.
     private static GameManager NoMoveGame(bool zap)
     {
-        GameManager gm = WithGems(3);
+        GameManager gm = Sim.WithGems(3);
         if (zap)
         {
             Buy(gm, gm.upgradeZap1);
         }
-        TileManager tm = LaterGame(gm).tileManager;
+        TileManager tm = Sim.LaterGame(gm).tileManager;
         for (int slot = 0; slot < 3; slot++)
         {
-            SetPiece(tm, slot, PlaceableType.TYPE.FIVE, false);
+            Sim.SetPiece(tm, slot, PlaceableType.TYPE.FIVE);
         }
         for (int x = 0; x < 8; x++)
         {
             for (int y = x % 2; y < 8; y += 2)
             {
-                Fill(tm, x, y);
+                Sim.Fill(tm, x, y);
             }
         }
         return gm;
-    }
-
-    // A player who has earned gems before (so the menu shows the shop), after a restart.
-    private static GameManager WithGems(int gems)
-    {
-        Sim.Start().DoIncrementDiamonds(gems, 0f);
-        return Sim.Restart();
     }
 
     // Buys an upgrade in the shop from the main menu, then closes the shop.
     private static void Buy(GameManager gm, Upgrade upgrade)
     {
         Sim.Click(gm.theUI.menuShopBtn);
-        Sim.Click(Array.Find(gm.theUI.upgradePanels, p => p.gameObject.activeInHierarchy && p.myUpgrade == upgrade).uiButton);
+        Sim.Click(Sim.Panel(gm, upgrade).uiButton);
         Assert.Equal(1, upgrade.numTimesUpgraded);
         Sim.Click(gm.theUI.upgradeClickOffMenuButton);
         Sim.Run(1f);
-    }
-
-    private static TilePlaceable SetPiece(TileManager tm, int slot, PlaceableType.TYPE type, bool gemOnLastTile)
-    {
-        PlaceableType t = tm.GetPlaceableTypeFromEnum(type);
-        tm.placeables[slot].ChangeToNewType(t, gemOnLastTile ? tm.GetNextAvailableDiamond() : null, t.myNumTiles - 1);
-        return tm.placeables[slot];
     }
 
     // The piece is held and the drop preview takes its shape, as HandlePlaceableTapped does.
@@ -327,11 +306,6 @@ public class BoardRuleTests
             }
         }
         return found.ToArray();
-    }
-
-    private static void Fill(TileManager tm, int x, int y)
-    {
-        tm.theTiles[x, y].FillWithColor(Color.white, PlaceableType.TYPE.ONE);
     }
 
     // The ordinals of the pieces dealt (the game's first deal, then fresh deals) that carry a gem.

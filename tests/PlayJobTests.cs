@@ -58,7 +58,7 @@ public class PlayJobTests
         Sim.DropPiece(gm, 1, 3, 3);
         Assert.Equal(100f, tm.gameScore);
 
-        gm = LaterGame();
+        gm = Sim.LaterGame(Sim.Start());
         Assert.All(gm.tileManager.placeables, p => Assert.False(p.isHidden));
         Assert.All(gm.tileManager.theTiles.Cast<TileSingle>(), t => Assert.True(t.CanFill()));
     }
@@ -68,11 +68,11 @@ public class PlayJobTests
     [Fact]
     public void DropFillsWhereLegalAndSendsThePieceBackWhereNot()
     {
-        GameManager gm = LaterGame();
+        GameManager gm = Sim.LaterGame(Sim.Start());
         TileManager tm = gm.tileManager;
-        SetPiece(tm, 0, PlaceableType.TYPE.FOUR_SQUARE);
-        SetPiece(tm, 1, PlaceableType.TYPE.FOUR_SQUARE);
-        Fill(tm, 6, 6);
+        Sim.SetPiece(tm, 0, PlaceableType.TYPE.FOUR_SQUARE);
+        Sim.SetPiece(tm, 1, PlaceableType.TYPE.FOUR_SQUARE);
+        Sim.Fill(tm, 6, 6);
 
         Sim.DropPiece(gm, 0, 0, 0);
         Assert.True(tm.placeables[0].isHidden);
@@ -90,12 +90,12 @@ public class PlayJobTests
     [Fact]
     public void FullRowClearsScoresAndReportsTheAchievement()
     {
-        GameManager gm = LaterGame();
+        GameManager gm = Sim.LaterGame(Sim.Start());
         TileManager tm = gm.tileManager;
-        SetPiece(tm, 0, PlaceableType.TYPE.ONE);
+        Sim.SetPiece(tm, 0, PlaceableType.TYPE.ONE);
         for (int x = 1; x < 8; x++)
         {
-            Fill(tm, x, 0);
+            Sim.Fill(tm, x, 0);
         }
         tm.gameScore = 95f;
 
@@ -110,11 +110,11 @@ public class PlayJobTests
     [Fact]
     public void PlacingTheLastOfThreePiecesDealsANewSet()
     {
-        GameManager gm = LaterGame();
+        GameManager gm = Sim.LaterGame(Sim.Start());
         TileManager tm = gm.tileManager;
         for (int slot = 0; slot < 3; slot++)
         {
-            SetPiece(tm, slot, PlaceableType.TYPE.ONE);
+            Sim.SetPiece(tm, slot, PlaceableType.TYPE.ONE);
         }
 
         Sim.DropPiece(gm, 0, 0, 0);
@@ -130,13 +130,13 @@ public class PlayJobTests
     [Fact]
     public void GemMovesToTheBoardAndClearingItsLineCreditsIt()
     {
-        GameManager gm = LaterGame();
+        GameManager gm = Sim.LaterGame(Sim.Start());
         TileManager tm = gm.tileManager;
-        SetPiece(tm, 0, PlaceableType.TYPE.ONE, tm.GetNextAvailableDiamond(), 0);
-        SetPiece(tm, 1, PlaceableType.TYPE.ONE);
+        Sim.SetPiece(tm, 0, PlaceableType.TYPE.ONE, true);
+        Sim.SetPiece(tm, 1, PlaceableType.TYPE.ONE);
         for (int x = 1; x < 7; x++)
         {
-            Fill(tm, x, 0);
+            Sim.Fill(tm, x, 0);
         }
 
         Sim.DropPiece(gm, 0, 0, 0);
@@ -156,13 +156,13 @@ public class PlayJobTests
     [Fact]
     public void NoLegalMoveEndsTheGameAndKeepsTheHighScore()
     {
-        GameManager gm = LaterGame();
+        GameManager gm = Sim.LaterGame(Sim.Start());
         TileManager tm = gm.tileManager;
         Assert.Equal(0, gm.numZapsCurrent);
         tm.gameScore = 150f;
         for (int slot = 0; slot < 3; slot++)
         {
-            SetPiece(tm, slot, PlaceableType.TYPE.FOUR_SQUARE);
+            Sim.SetPiece(tm, slot, PlaceableType.TYPE.FOUR_SQUARE);
         }
         // Everything but the diagonal: no full line and no 2x2 gap.
         for (int x = 0; x < 8; x++)
@@ -171,7 +171,7 @@ public class PlayJobTests
             {
                 if (x != y)
                 {
-                    Fill(tm, x, y);
+                    Sim.Fill(tm, x, y);
                 }
             }
         }
@@ -196,11 +196,9 @@ public class PlayJobTests
     {
         GameManager gm = Sim.Start();
         gm.upgradeZap1.numTimesUpgraded = 1;
-        gm.tileManager.isTutorialCompleted = true;
-        Sim.StartGame(gm);
-        Sim.Run(1.5f);
+        Sim.LaterGame(gm);
         TileManager tm = gm.tileManager;
-        Fill(tm, 2, 2);
+        Sim.Fill(tm, 2, 2);
         Assert.Equal(1, gm.numZapsCurrent);
 
         Sim.Click(gm.theUI.blockDestroyButtonRoot.GetComponent<Button>());
@@ -216,25 +214,5 @@ public class PlayJobTests
         Assert.True(tm.explodeGlassEffects[0].isActive);
         Assert.False(gm.theUI.blockDestroyActive);
         Assert.False(gm.theUI.blockDestroyButtonRoot.gameObject.activeInHierarchy);
-    }
-
-    // A game after the tutorial, with its three pieces settled in their slots.
-    private static GameManager LaterGame()
-    {
-        GameManager gm = Sim.Start();
-        gm.tileManager.isTutorialCompleted = true;
-        Sim.StartGame(gm);
-        Sim.Run(1.5f);
-        return gm;
-    }
-
-    private static void SetPiece(TileManager tm, int slot, PlaceableType.TYPE type, TileDiamond gem = null, int gemIndex = -1)
-    {
-        tm.placeables[slot].ChangeToNewType(tm.GetPlaceableTypeFromEnum(type), gem, gemIndex);
-    }
-
-    private static void Fill(TileManager tm, int x, int y)
-    {
-        tm.theTiles[x, y].FillWithColor(Color.white, PlaceableType.TYPE.ONE);
     }
 }

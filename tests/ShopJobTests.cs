@@ -14,7 +14,7 @@ public class ShopJobTests
     [Fact]
     public void ShopBuysWithGemsAndRefusesWhenShort()
     {
-        GameManager gm = StartWithGems(5);
+        GameManager gm = Sim.WithGems(5);
         Sim.Click(gm.theUI.menuShopBtn);
         UI_UpgradePanel[] panels = gm.theUI.upgradePanels;
         Assert.Equal(new[] { "Full diagonals clear too", "Gems come 20% sooner", "Start each game with +20 points and a gem chance", "Unlock ZAP! (Destroy any block, once per game)", "Requires", "Requires", "Requires" }, Shown(gm));
@@ -37,7 +37,7 @@ public class ShopJobTests
     [Fact]
     public void SkinsAreBoughtChangedAndCycled()
     {
-        GameManager gm = StartWithGems(10);
+        GameManager gm = Sim.WithGems(10);
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.tabsState1SkinsButton);
         UI_UpgradePanel[] panels = gm.theUI.upgradePanels;
@@ -64,7 +64,7 @@ public class ShopJobTests
     [InlineData(true)]
     public void FreeGemsThenCooldown(bool buyer)
     {
-        GameManager gm = StartWithGems(1);
+        GameManager gm = Sim.WithGems(1);
         gm.adHasMadeRealPurchaseBefore = buyer;
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.tabsState1ShopButton);
@@ -83,7 +83,7 @@ public class ShopJobTests
     [Fact]
     public void GemPackIsCreditedOnlyWhenPaid()
     {
-        GameManager gm = StartWithGems(1);
+        GameManager gm = Sim.WithGems(1);
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.tabsState1ShopButton);
         Assert.Equal(new[] { "Any purchase turns off timed ads", "Watch an ad for 10 free gems", "100 gems", "50 gems every day for 10 days", "300 gems", "1000 gems", "Enjoying Block 64? Leave a review!" }, Shown(gm));
@@ -106,7 +106,7 @@ public class ShopJobTests
     [Fact]
     public void TenDayPackGivesFiftyGemsInTheNextGame()
     {
-        GameManager gm = StartWithGems(1);
+        GameManager gm = Sim.WithGems(1);
         AndroidInAppPurchaseManager.instance.isPaidForTests = true;
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.tabsState1ShopButton);
@@ -147,7 +147,7 @@ public class ShopJobTests
     [Fact]
     public void GameInProgressComesBackAfterRestart()
     {
-        GameManager gm = StartWithGems(10);
+        GameManager gm = Sim.WithGems(10);
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.upgradePanels[3].uiButton);      // Zap 1 for 3 gems
         Sim.Click(gm.theUI.upgradeClickOffMenuButton);
@@ -195,17 +195,6 @@ public class ShopJobTests
         {
             Assert.Equal(3000f, gm.tileManager.gameScore);
         }
-    }
-
-    // A player who has earned gems before: the shop button shows on the menu, and the store has loaded.
-    private static GameManager StartWithGems(int gems)
-    {
-        GameManager gm = Sim.Start();
-        gm.diamondsCurrent = gems;
-        gm.diamondsMaxEverEarned = gems;
-        gm = Sim.Restart();
-        Sim.Run(1.5f);
-        return gm;
     }
 
     // A long wait in quarter-second frames, to keep the run short (the music follows Time.time).

@@ -22,10 +22,10 @@ public class ShopRuleTests : IDisposable
     public void BuyingWithExactGemsCapsItAndOpensTheNextInChain()
     {
         // Zap 2 turns buyable and Zap 3 shows, grayed behind Zap 2; Zap 4 stays hidden.
-        GameManager gm = WithGems(3);
+        GameManager gm = Sim.WithGems(3);
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Run(1f);
-        Sim.Click(Panel(gm, "Zap 1").uiButton);
+        Sim.Click(Sim.Panel(gm, gm.upgradeZap1).uiButton);
         Sim.Run(2f);
         Assert.Equal(0, gm.diamondsCurrent);
         Assert.Equal("Diagonals:buy, Gem Rate 1:buy, Start Bonus 1:buy, Zap 1:done, Zap 2:buy, Gem Rate 2:gray, Start Bonus 2:gray, Zap 3:gray", Shown(gm));
@@ -35,7 +35,7 @@ public class ShopRuleTests : IDisposable
     public void GrayCappedUpgradeSortsAfterGrayUncapped()
     {
         // A save holding Gem Rate 2 bought but not Gem Rate 1: it is capped and still gray.
-        WithGems(100);
+        Sim.WithGems(100);
         EngineHost.Pause(true);
         PlayerPrefsFast.SetInt(GardavioUtils.PLAYER_PREF_UPGRADES_NUMUPGRADED_PREFIX + "RATE2", 1);
         GameManager gm = Sim.Start(true);
@@ -144,20 +144,6 @@ public class ShopRuleTests : IDisposable
     private static string GemsShown(GameManager gm)
     {
         return gm.theUI.diamondText.gameObject.activeInHierarchy ? gm.theUI.diamondText.text : "";
-    }
-
-    // A player who has earned gems before: the menu shows the shop button.
-    private static GameManager WithGems(int gems)
-    {
-        GameManager gm = Sim.Start();
-        gm.diamondsCurrent = gems;
-        gm.diamondsMaxEverEarned = gems;
-        return Sim.Restart();
-    }
-
-    private static UI_UpgradePanel Panel(GameManager gm, string upgradeName)
-    {
-        return Array.Find(gm.theUI.upgradePanels, p => p.gameObject.activeInHierarchy && p.myUpgrade.name == upgradeName);
     }
 
     private static float[] Ads(GameManager gm)

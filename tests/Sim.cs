@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -125,6 +126,46 @@ public static class Sim
         }
         Input.SetMouse(grab.x + delta.x, grab.y + delta.y, false);
         Run(3f);
+    }
+
+    // A player who has earned gems before (the menu offers the shop), after a restart with the store loaded.
+    public static GameManager WithGems(int gems, GameManager gm = null)
+    {
+        gm = gm ?? Start();
+        gm.diamondsCurrent = gems;
+        gm.diamondsMaxEverEarned = gems;
+        gm = Restart();
+        Run(1.5f);
+        return gm;
+    }
+
+    // A game after the tutorial, with its three pieces settled in their slots.
+    public static GameManager LaterGame(GameManager gm)
+    {
+        gm.tileManager.isTutorialCompleted = true;
+        StartGame(gm);
+        Run(1.5f);
+        return gm;
+    }
+
+    // The shop panel that shows the upgrade; there must be exactly one.
+    public static UI_UpgradePanel Panel(GameManager gm, Upgrade upgrade)
+    {
+        return gm.theUI.upgradePanels.Single(p => p.gameObject.activeInHierarchy && p.myUpgrade == upgrade);
+    }
+
+    // Deals the shape into the slot, with a gem on its last tile if asked.
+    public static TilePlaceable SetPiece(TileManager tm, int slot, PlaceableType.TYPE type, bool gemOnLastTile = false)
+    {
+        PlaceableType t = tm.GetPlaceableTypeFromEnum(type);
+        tm.placeables[slot].ChangeToNewType(t, gemOnLastTile ? tm.GetNextAvailableDiamond() : null, t.myNumTiles - 1);
+        return tm.placeables[slot];
+    }
+
+    // Fills board cell (x, y) as a placed ONE would.
+    public static void Fill(TileManager tm, int x, int y)
+    {
+        tm.theTiles[x, y].FillWithColor(Color.white, PlaceableType.TYPE.ONE);
     }
 
     // What the stand-ins print while the action runs.
