@@ -23,6 +23,11 @@ public static class Program
 
     public static void Main()
     {
+        // The host stays on this machine: without a setting the game polls a server on 127.0.0.1.
+        if (Environment.GetEnvironmentVariable("URL_SERVER_BASE") == null)
+        {
+            Environment.SetEnvironmentVariable("URL_SERVER_BASE", "http://127.0.0.1:8000/");
+        }
         gm = GameScene.Build();
         RunFrames(SettleTime);
         PrintScreen("start");
