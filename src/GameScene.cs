@@ -124,7 +124,7 @@ public static class GameScene
         MakeConsumable(MakeUpgrade(parent, "Gem Pack 2", Upgrade.UpgradeType.SPECIAL_PURCHASE_DIAMONDS2, shop, Upgrade.CostType.IAP, "IAP2", "300 gems", 0f, null), 300f, 2);
         MakeConsumable(MakeUpgrade(parent, "Gem Pack 3", Upgrade.UpgradeType.SPECIAL_PURCHASE_DIAMONDS3, shop, Upgrade.CostType.IAP, "IAP3", "1000 gems", 0f, null), 1000f, 3);
         MakeConsumable(MakeUpgrade(parent, "Gem Pack 10 Day", Upgrade.UpgradeType.SPECIAL_PURCHASE_10DAY, shop, Upgrade.CostType.IAP, "IAP10DAY", "50 gems every day for 10 days", 0f, null), 50f, 10);
-        MakeUpgrade(parent, "Review", Upgrade.UpgradeType.SPECIAL_REVIEW_BUTTON, shop, Upgrade.CostType.NO_COST, "REVIEW", "Enjoying Block 64? Leave a review!", 0f, null);
+        MakeUpgrade(parent, "Review", Upgrade.UpgradeType.SPECIAL_REVIEW_BUTTON, shop, Upgrade.CostType.NO_COST, "REVIEW", "Enjoying the game? Leave a review!", 0f, null);
         Upgrade adText = MakeUpgrade(parent, "Ad Removal", Upgrade.UpgradeType.SPECIAL_AD_REMOVAL_TEXT, shop, Upgrade.CostType.SEPARATOR_TEXT, "ADTEXT", "Any purchase turns off timed ads", 0f, null);
         adText.displayDescFirstString = "Timed ads are off. Thank you!";
     }

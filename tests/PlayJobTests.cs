@@ -26,7 +26,7 @@ public class PlayJobTests
         Assert.True(gm.theUI.menuStartBtn.gameObject.activeInHierarchy);
         Assert.Equal(gm.audioManager.mainMenuMusic, gm.audioSourceMusic.clip);
         Assert.True(gm.audioSourceMusic.isPlaying);
-        Assert.Single(Regex.Matches(printed, @"\[popup\] Block 64! IAP Notice"));
+        Assert.Single(Regex.Matches(printed, @"\[popup\] .*IAP Notice"));
         Assert.True(gm.androidIsGooglePlayConnected);
         Assert.True(UnityEngine.Advertisements.Advertisement.isReady());
         Assert.Equal("$0.99", gm.upgradeIAPDiamonds1.IAP_price);

@@ -86,7 +86,7 @@ public class ShopJobTests
         GameManager gm = Sim.WithGems(1);
         Sim.Click(gm.theUI.menuShopBtn);
         Sim.Click(gm.theUI.tabsState1ShopButton);
-        Assert.Equal(new[] { "Any purchase turns off timed ads", "Watch an ad for 10 free gems", "100 gems", "50 gems every day for 10 days", "300 gems", "1000 gems", "Enjoying Block 64? Leave a review!" }, Shown(gm));
+        Assert.Equal(new[] { "Any purchase turns off timed ads", "Watch an ad for 10 free gems", "100 gems", "50 gems every day for 10 days", "300 gems", "1000 gems", "Enjoying the game? Leave a review!" }, Shown(gm));
         UI_UpgradePanel pack = gm.theUI.upgradePanels[2];
         Assert.Equal("$0.99\n", pack.uiButtonText.text);
 
