@@ -188,6 +188,7 @@ public class GameManager : MonoBehaviour {
     public string lastVersionExecuted = "26"; // This is in a sense a temp value -- we assume we have executed last version we are supporting.
     [HideInInspector]
     public bool versionWasChangedSinceLastRun = false;
+    private bool isResaveNeeded = false;
     private bool firstTimeStartedAppDone = false;
     private bool resumeFromSaveGame = false;
     [HideInInspector]
@@ -450,6 +451,11 @@ public class GameManager : MonoBehaviour {
             ProcessUpgrades(this.upgradesAll);
 
             CalculateNumZaps();
+
+            if (isResaveNeeded) {
+                // Save MAKE SURE this version number as our current version for future version-change comparisons.
+                SavePlayerPrefs();
+            }
 
             if (resumeFromSaveGame) {
                 ResumeGameFromSave();
@@ -1358,13 +1364,14 @@ public class GameManager : MonoBehaviour {
         int launchFlag = UnityEngine.PlayerPrefs.GetInt(GardavioUtils.PLAYER_PREF_FIRSTTIME_STARTEDAPP_DONE, 0);
         this.firstTimeStartedAppDone = launchFlag == 1;
 
-        bool isResaveNeeded = false;
+        isResaveNeeded = false;
 
         // Does not use the fast-prefs.
         string badVersionFlag = "NeverRunBefore";
         lastVersionExecuted = UnityEngine.PlayerPrefs.GetString(GardavioUtils.PLAYER_PREF_LAST_VERSION_RUN, badVersionFlag);
         // A missing version key means a first run. That case, like a version change, forces a save
-        // so the current version is recorded.
+        // so the current version is recorded. InitializeGM makes that save once the upgrades are
+        // registered, as a save before then would delete their prefs.
         if (lastVersionExecuted == badVersionFlag) {
             isResaveNeeded = true;
 
@@ -1379,11 +1386,6 @@ public class GameManager : MonoBehaviour {
         }
 
         lastVersionExecuted = currentAppVersion;
-
-        if (isResaveNeeded) {
-            // Save MAKE SURE this version number as our current version for future version-change comparisons.
-            SavePlayerPrefs();
-        }
     }
 
     public void CheckAndUpdateServerValues() {

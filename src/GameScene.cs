@@ -185,8 +185,6 @@ public static class GameScene
         tm.scoreForNumRows = new float[] { 10f, 25f, 50f, 100f };
         tm.numPiecesUntilNextDiamond = 5f;
         tm.randomishNumPiecesBetweenDiamonds = new float[] { 4f, 7f, 5f, 8f, 6f };
-        tm.numDiamondPrefabs = 30;
-        tm.diamonds = new TileDiamond[30];
         tm.audioRowColCleared = new AudioClip[] { Clip("RowCleared1", 0.5f), Clip("RowCleared2", 0.5f), Clip("RowCleared3", 0.5f), Clip("RowCleared4", 0.5f) };
 
         // The shapes the code handles, with weights for easy and hard play and their tile counts.

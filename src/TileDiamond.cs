@@ -92,8 +92,8 @@ public class TileDiamond : MonoBehaviour
 		animTimeCountdown = duration;
 		animTimeTotal = duration;
 		animEndPos = endPos;
-		// The current position becomes the start of the lerp, which overwrites the resting
-		// position that MarkAsInUse and MarkAsNotInUse restore.
+		// The current position becomes the start of the lerp. MarkAsNotInUse returns the tile to its
+		// spawn centre, not to this position.
 		posDesired = transform.localPosition;
 		isAnimating = true;
 	}
@@ -157,7 +157,7 @@ public class TileDiamond : MonoBehaviour
 		transform.SetParent(mainParent);
 		
 		transform.localScale = new Vector3( xyTargetSize, xyTargetSize, 1.0f );
-		transform.localPosition = new Vector3( posDesired.x, posDesired.y, zTarget );
+		transform.localPosition = new Vector3( xTargetPosCenter, yTargetPosCenter, zTarget );
 		Hide();
 	}
 	

@@ -859,7 +859,7 @@ public class TileManager : MonoBehaviour
             }
         }
 
-        for (int i = 0; i < diamonds.Length; i++)
+        for (int i = 0; i < numDiamondPrefabs; i++)
         {
             diamonds[i].Hide();
         }
@@ -1125,7 +1125,7 @@ public class TileManager : MonoBehaviour
     public TileDiamond GetNextAvailableDiamond()
     {
         TileDiamond theRet = null;
-        for (int i = 0; i < diamonds.Length && theRet == null; i++)
+        for (int i = 0; i < numDiamondPrefabs && theRet == null; i++)
         {
             if (diamonds[i].isInUse == false)
             {
@@ -3106,7 +3106,7 @@ public class TileManager : MonoBehaviour
             placeables[i].HandleTypeColorChange();
         }
 
-        for (int i = 0; i < diamonds.Length; i++)
+        for (int i = 0; i < numDiamondPrefabs; i++)
         {
             diamonds[i].mySprite.color = gm.skinCurrent.colorUI_DiamondModifier;
         }
@@ -3326,10 +3326,15 @@ public class TileManager : MonoBehaviour
                     int getEnumAsInt = (int)theTiles[i, j].filledByType;
                     PlayerPrefsFast.SetInt(GardavioUtils.PLAYER_PREF_INPROGRESS_PREFIX + "_" + i + "_" + j, getEnumAsInt);
 
-                    // Only a 1 is written for a gem cell. The loader reads 1 as a gem.
+                    // A gem cell is written as 1 and any other cell as 0, so a gem from an earlier
+                    // save does not come back. The loader reads 1 as a gem.
                     if (theTiles[i, j].myDiamond != null)
                     {
                         PlayerPrefsFast.SetInt(GardavioUtils.PLAYER_PREF_INPROGRESS_DIAMOND_PREFIX + "_" + i + "_" + j, 1);
+                    }
+                    else
+                    {
+                        PlayerPrefsFast.SetInt(GardavioUtils.PLAYER_PREF_INPROGRESS_DIAMOND_PREFIX + "_" + i + "_" + j, 0);
                     }
                 }
             }

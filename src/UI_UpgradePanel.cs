@@ -72,7 +72,7 @@ public class UI_UpgradePanel : MonoBehaviour
             // uiButtonImage is fetched in SetUpgrade, so UpdateFields must not run on a panel that
             // has never had SetUpgrade called, or this line throws.
             uiButtonImage.sprite = buttonSprite;
-            uiButtonImage.color = GM.theUI.menuIconColor;
+            uiButtonImage.color = buttonColor;
 
 
 
@@ -263,17 +263,16 @@ public class UI_UpgradePanel : MonoBehaviour
             //it is not unlocked yet, so it is cloaked to the user
             else
             {
-                // A locked upgrade shows the check mark with no button, the same look as an owned
-                // one.
+                // A locked upgrade shows no button and no check mark.
                 uiButtonImage.enabled = false;
                 uiButton.enabled = false;
                 uiButtonText.text = string.Empty;
 
                 if (uiCheckMark != null)
                 {
-                    if (!uiCheckMark.enabled)
+                    if (uiCheckMark.enabled)
                     {
-                        uiCheckMark.enabled = true;
+                        uiCheckMark.enabled = false;
                     }
                 }
             }

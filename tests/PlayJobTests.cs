@@ -147,6 +147,8 @@ public class PlayJobTests
         Sim.Run(2f);
         Assert.Equal(1, gm.diamondsCurrent);
         Assert.Null(tm.theTiles[0, 0].myDiamond);
+        // The gem that flew to the counter is back in the pool at its spawn centre.
+        Assert.All(tm.diamonds.Where(d => d != null), d => Assert.True(!d.isInUse && new Vector3(d.xTargetPosCenter, d.yTargetPosCenter, d.zTarget) == d.transform.localPosition, d.name));
         Assert.True(gm.theUI.diamondText.gameObject.activeInHierarchy);
         Assert.Equal("1", gm.theUI.diamondText.text);
     }

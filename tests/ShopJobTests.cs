@@ -24,6 +24,7 @@ public class ShopJobTests
         Assert.Same(gm.theUI.audioSoundWhenCantAfford, gm.audioSourceDefault.lastOneShot);
         Assert.Equal(gm.skinCurrent.colorCantAfford, gm.theUI.upgradeDiamondTitleText.color);
 
+        Assert.Equal(gm.theUI.upgradeGeneral.colorUpgradeButton, panels[3].uiButtonImage.color);
         Sim.Click(panels[3].uiButton);      // Zap 1 costs 3
         Assert.Equal(2, gm.diamondsCurrent);
         Assert.True(panels[3].uiCheckMark.enabled);
@@ -143,9 +144,12 @@ public class ShopJobTests
         Assert.True(gm.audioSourceMusic.isPlaying);
     }
 
-    // Job 14: a game in progress comes back after a restart with gems, scores, upgrades and skin.
-    [Fact]
-    public void GameInProgressComesBackAfterRestart()
+    // Job 14: a game in progress comes back after a restart with gems, scores, upgrades and skin,
+    // also when the restart is the first run of a new app version.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void GameInProgressComesBackAfterRestart(bool appUpdated)
     {
         GameManager gm = Sim.WithGems(10);
         Sim.Click(gm.theUI.menuShopBtn);
@@ -159,7 +163,12 @@ public class ShopJobTests
         string board = Board(gm);
         string pieces = Pieces(gm);
 
-        gm = Sim.Restart();
+        EngineHost.Pause(true);
+        if (appUpdated)
+        {
+            PlayerPrefs.SetString(GardavioUtils.PLAYER_PREF_LAST_VERSION_RUN, "25");
+        }
+        gm = Sim.Start(true);
         Assert.True(gm.tileGameIsActive);
         Assert.Equal(board, Board(gm));
         Assert.Equal(pieces, Pieces(gm));
