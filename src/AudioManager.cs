@@ -173,9 +173,8 @@ public class AudioManager : MonoBehaviour {
 		AudioClip theClip = audioGameMusic[audioGameIndex];
 		isGameMusicPlaying = true; // handles the loop
 		
-		// If the chosen track is already the current clip it is not restarted, so with one track
-		// it only replays once its clip changes.
-		if(theClip != null && audioSourceMusic.clip != theClip)
+		// If the chosen track is already the current clip it is restarted only once it has stopped.
+		if(theClip != null && (audioSourceMusic.clip != theClip || !audioSourceMusic.isPlaying))
 		{
 			if(audioSourceMusic.isPlaying)
 			{

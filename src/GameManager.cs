@@ -1443,7 +1443,7 @@ public class GameManager : MonoBehaviour {
 
         parseString = tokens[1];
         if (isTokensValid) {
-            if (parseString == string.Empty || !float.TryParse(parseString, out parse_float)) {
+            if (parseString == string.Empty || !float.TryParse(parseString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parse_float)) {
                 isTokensValid = false;
                 errTokens += "AD SECONDS BETWEEN[" + parseString + "] NOT A NUMBER. ";
             }
@@ -1470,7 +1470,7 @@ public class GameManager : MonoBehaviour {
 
         parseString = tokens[2];
         if (isTokensValid) {
-            if (parseString == string.Empty || !float.TryParse(parseString, out parse_float)) {
+            if (parseString == string.Empty || !float.TryParse(parseString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parse_float)) {
                 isTokensValid = false;
                 errTokens += "TOKEN[" + parseString + "] NOT A NUMBER. ";
             }
@@ -1493,7 +1493,7 @@ public class GameManager : MonoBehaviour {
 
         parseString = tokens[3];
         if (isTokensValid) {
-            if (parseString == string.Empty || !float.TryParse(parseString, out parse_float)) {
+            if (parseString == string.Empty || !float.TryParse(parseString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parse_float)) {
                 isTokensValid = false;
                 errTokens += "TOKEN[" + parseString + "] NOT A NUMBER. ";
             }
@@ -1516,7 +1516,7 @@ public class GameManager : MonoBehaviour {
 
         parseString = tokens[4];
         if (isTokensValid) {
-            if (parseString == string.Empty || !float.TryParse(parseString, out parse_float)) {
+            if (parseString == string.Empty || !float.TryParse(parseString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parse_float)) {
                 isTokensValid = false;
                 errTokens += "TOKEN[" + parseString + "] NOT A NUMBER. ";
             }

@@ -1009,9 +1009,9 @@ public class TileManager : MonoBehaviour
         int spawnedDiamondsSoFar = forceDiamondSpawn ? 1 : 0;
         RecomputeTypeWeights();
 
-        // Example: pre-delay 1, duration 1, per-item 0.4 gives 2 s here, plus 0.4 for each of
-        // slots 1 and 2, for 2.8 s.
-        placeableAnimInCountdown = placeableAnimInDuration + placeableAnimPreDelay;
+        // Slot 0 already waits one per-item delay. Example: pre-delay 1, duration 1, per-item 0.4
+        // gives 2.4 s here, plus 0.4 for each of slots 1 and 2, for 3.2 s.
+        placeableAnimInCountdown = placeableAnimInDuration + placeableAnimPreDelay + placeableAnimInPerItemDelay;
 
         for (int spotIdx = 0; spotIdx < 3; spotIdx++)
         {

@@ -115,7 +115,7 @@ public class TileSingle : MonoBehaviour {
 		mySprite = (SpriteRenderer)GetComponent<SpriteRenderer>();
 
 		// Keep the current z so the sorting depth set on the prefab is not lost.
-		posDesired = new Vector3(xTargetPosCenter, yTargetPosCenter, transform.position.z);
+		posDesired = new Vector3(xTargetPosCenter, yTargetPosCenter, transform.localPosition.z);
 		
 		transform.localPosition = posDesired;
 		

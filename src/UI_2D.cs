@@ -770,7 +770,7 @@ public class UI_2D : MonoBehaviour
 			blockDestroyActive = false;
 			
 			// if in progress, stop the animation
-			if (tweenBlockDestroy.isInProgress && !gm.tileManager.isAllPiecesLegal)
+			if (tweenBlockDestroy.isInProgress && gm.tileManager.isAllPiecesLegal)
 			{
 				tweenBlockDestroy.DoStop();
 			}
