@@ -74,7 +74,7 @@ public class TileDiamond : MonoBehaviour
 					// total and 0.2 s left it is 0.6 before easing.
 					float newPercent = 1.0f - animTimeCountdown/animTimeTotal;
 					// ease in out
-					newPercent = GardavioEasing.EaseInOut( (double)newPercent, MeEasingType.Cubic );
+					newPercent = GardavioEasing.EaseInOut( newPercent, MeEasingType.Cubic );
 					transform.localPosition = Vector3.Lerp(posDesired, animEndPos, newPercent);
 					
 				}

@@ -2898,7 +2898,7 @@ public class TileManager : MonoBehaviour
                         diamondGUI.StartMoveAnimation(curDiamondFlyTime, dayDelay, landingTarget);
                         diamondsAnimating.Add(diamondGUI);
 
-                        if (purchase10DayTimeUntilAudio < 0d)
+                        if (purchase10DayTimeUntilAudio < 0f)
                         {
                             float checkBoing = UnityEngine.Random.Range(0f, 1f);
                             if (checkBoing < 0.4f)
@@ -2964,7 +2964,7 @@ public class TileManager : MonoBehaviour
                 else
                 {
                     float rawPercent = tutorialAnimCurTime / tutorialAnimTravelTime;
-                    float percent = (float)GardavioEasing.EaseInOut(rawPercent, MeEasingType.Quadratic);
+                    float percent = GardavioEasing.EaseInOut(rawPercent, MeEasingType.Quadratic);
                     tutorialHand.transform.localPosition = Vector3.Lerp(tutorialHandStartPos, tutorialHandEndPos, percent);
                 }
             }
@@ -3123,7 +3123,7 @@ public class TileManager : MonoBehaviour
         for (int i = 0; i < numDiamondPrefabs; i++)
         {
             // Gems share the tiles' parent, so they move with the board.
-            TileDiamond go = Instantiate(diamondPrefab) as TileDiamond;
+            TileDiamond go = Instantiate(diamondPrefab);
             go.InitializeAfterSpawn(0f, 0f, tileActualSize);
             go.DoSetMainParent(tileParent);
 
@@ -3163,7 +3163,7 @@ public class TileManager : MonoBehaviour
             float startY_Local = startY;
             for (int j = 0; j < NUM_ROWSCOLS; j++)
             {
-                TileSingle go = Instantiate(tilePrefab) as TileSingle;
+                TileSingle go = Instantiate(tilePrefab);
                 go.InitializeAfterSpawn(i, j, startX, startY_Local, tileActualSize);
                 go.transform.SetParent(tileParent);
 
@@ -3197,7 +3197,7 @@ public class TileManager : MonoBehaviour
 
         for (int i = 0; i < 3; i++)
         {
-            TilePlaceable goP = Instantiate(placePrefab) as TilePlaceable;
+            TilePlaceable goP = Instantiate(placePrefab);
             Vector3 placeablePos = new Vector3(placeLastX, placeLastY, goP.transform.position.z);
 
             goP.name = "TilePlaceable " + (i + 1);
@@ -3212,7 +3212,7 @@ public class TileManager : MonoBehaviour
             placeLastX += placeableXIncrement;
         }
 
-        dropHighlight = Instantiate(placeSnapHighlightPrefab) as TilePlaceable;
+        dropHighlight = Instantiate(placeSnapHighlightPrefab);
         dropHighlight.name = "Drop Highlight";
         dropHighlight.SetupForUI(tileActualSize, tileActualGap);
         dropHighlight.transform.parent = this.transform;

@@ -160,7 +160,7 @@ public class TilePlaceable : MonoBehaviour
         // indexes myTilePool[0..4] directly and relies on this having run first.
         for (int i = 0; i < 5; i++)
         {
-            TileSingle singleTile = GameObject.Instantiate(myTilePrefab) as TileSingle;
+            TileSingle singleTile = GameObject.Instantiate(myTilePrefab);
             singleTile.InitializeAfterSpawn(i, 0, 0, 0, sizeOfBoardTiles);
             // Tiles are parented to this piece so they move and scale with it during drags and
             // animations.

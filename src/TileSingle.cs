@@ -73,7 +73,7 @@ public class TileSingle : MonoBehaviour {
 					// t runs from 0 at the start to 1 at the end, e.g. total 0.5 and countdown
 					// 0.125 give t = 0.75 before easing.
 					float t = 1 - (animTimeCountdown / animTimeTotal);
-					t = GardavioEasing.EaseInOut((double)t, MeEasingType.Cubic);
+					t = GardavioEasing.EaseInOut(t, MeEasingType.Cubic);
 					transform.localPosition = Vector3.Lerp(posDesired, animEndPos, t);
 				}
 			}
@@ -112,7 +112,7 @@ public class TileSingle : MonoBehaviour {
 		filledByType = PlaceableType.TYPE.NONE;
 		colorFilled = Color.white;
 		colorUnfilled = gm.skinCurrent.colorUnfilled;
-		mySprite = (SpriteRenderer)GetComponent<SpriteRenderer>();
+		mySprite = GetComponent<SpriteRenderer>();
 
 		// Keep the current z so the sorting depth set on the prefab is not lost.
 		posDesired = new Vector3(xTargetPosCenter, yTargetPosCenter, transform.localPosition.z);
