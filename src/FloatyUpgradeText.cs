@@ -222,7 +222,7 @@ public class FloatyUpgradeText : MonoBehaviour
 
         // A punch does not move the pop-up, so it is placed here; the tweener is switched to punch
         // mode and position tweening is turned off.
-        this.myBaseTransform.position = startLoc; ;
+        this.myBaseTransform.position = startLoc;
         
 
         myTweener.isAPunch = true;
@@ -281,7 +281,7 @@ public class FloatyUpgradeText : MonoBehaviour
             myComboTextControl.text = string.Empty;
         }
 
-        this.myBaseTransform.position = startLoc; ;
+        this.myBaseTransform.position = startLoc;
         myTweener.startValue = startPosition;
         myTweener.endValue = endPosition;
 

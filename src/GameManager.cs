@@ -296,7 +296,7 @@ public class GameManager : MonoBehaviour {
             flatPlaneBackground.transform.localScale = new Vector3(gameCamHalfHeight * 2 * 1.05f, gameCamHalfHeight * 2 * 1.05f, 1.0f);
         }
         
-        Debug.Log("OS [" + SystemInfo.operatingSystem + "]. Enabling [" + base.name + "]. Screen size [" + Screen.width + "x" + Screen.height + "].");
+        Debug.Log("OS [" + SystemInfo.operatingSystem + "]. Enabling [" + this.name + "]. Screen size [" + Screen.width + "x" + Screen.height + "].");
         isAppStarted = true;
     }
 
@@ -1041,7 +1041,6 @@ public class GameManager : MonoBehaviour {
         Inst().audioManager.PlayOneShot(theUI.audioGenericButtonPressed);
 
         if (SystemInfo.deviceModel.Contains("Kindle") || SystemInfo.deviceModel.Contains("Amazon")) {
-            string uri = "amzn://apps/android?asin=" + "YOUR_AMAZON_ASIN";
             string openAmazonAppStoreKindle = "amzn://apps/android?asin=" + "YOUR_AMAZON_ASIN" + "&showAll=1";
             Application.OpenURL(openAmazonAppStoreKindle);
         }
@@ -1089,7 +1088,6 @@ public class GameManager : MonoBehaviour {
 
         if (SystemInfo.deviceModel.Contains("Kindle") || SystemInfo.deviceModel.Contains("Amazon")) {
             string uri = "amzn://apps/android?asin=" + "YOUR_AMAZON_ASIN";
-            string openAmazonAppStoreKindle = "amzn://apps/android?asin=" + "YOUR_AMAZON_ASIN" + "&showAll=1";
             Application.OpenURL(uri);
         }
         else {

@@ -1184,7 +1184,6 @@ public class TileManager : MonoBehaviour
     /// </summary>
     public void CheckAndClearRowCol()
     {
-        int numRowsColsCleared = 0;
         int numColsCleared = 0;
         int numRowsCleared = 0;
 
@@ -1194,8 +1193,6 @@ public class TileManager : MonoBehaviour
         // Then move up.. by one tile. Also add the point value of one
         // tile multiplied by combo number * number of rows and cols. This is the final score.
         // Animate that and add it to the final score (and gui)
-        float rowColClearPointX = 0f;
-        float rowColClearPointY = 0f;
         float rowColClearPointZ = 0f;
 
         float avgColX = 0f;

@@ -545,14 +545,14 @@ public class UI_2D : MonoBehaviour
 		if (gm.tileGameNumGamesPlayed == 8)
 		{
 			// show the rate dialogue
-			AndroidRateUsPopUp rateDialogue = AndroidRateUsPopUp.Create("Did you know?", "Only only 1 in 100 leave Gardavio a review. I hope you'll be the 1 percent!", 
+			AndroidRateUsPopUp.Create("Did you know?", "Only only 1 in 100 leave Gardavio a review. I hope you'll be the 1 percent!", 
 				"market://details?id=com.talrivio.block64");
 			this.menuHidePlayCountdown = 1.0f;
 		}
 		else if (gm.tileGameNumGamesPlayed == 20)
 		{
 			// show the rate dialogue
-			AndroidRateUsPopUp rateDialogue = AndroidRateUsPopUp.Create("What do you like best?", "Reviews keep me going. And this is my last request.", 
+			AndroidRateUsPopUp.Create("What do you like best?", "Reviews keep me going. And this is my last request.", 
 				"market://details?id=com.talrivio.block64");
 			this.menuHidePlayCountdown = 1.0f;
 		}
