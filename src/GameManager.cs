@@ -212,13 +212,13 @@ public class GameManager : MonoBehaviour {
 
     void Awake() {
         // The buffer is seeded with 1/60 s per slot so the first averaged frames are not dragged
-        // toward zero. frameTimeCount must not exceed the array length of 5.
-        frameTimes = new float[5];
+        // toward zero.
+        frameTimes = new float[frameTimeCount];
         for (int eachIndex = 0; eachIndex < frameTimeCount; eachIndex++) {
-            frameTimes[eachIndex] = 0.0166666675f;
+            frameTimes[eachIndex] = 1f / 60f;
         }
 
-        // Pref ecryption ON.
+        // Pref encryption ON.
         PlayerPrefsFast.EnableEncryption(true);
     }
 
