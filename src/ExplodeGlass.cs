@@ -26,7 +26,7 @@ public class ExplodeGlass : MonoBehaviour
 	[HideInInspector]
 	public int numUnitsHigh = 1;
 
-	public float playfulzInCamera = 10.0f;
+	public float zInCamera = 10.0f;
 	public float texelsPerUnit = 10.0f;
 	public float width = 10.0f;
 	public float height = 10.0f;
@@ -107,7 +107,7 @@ public class ExplodeGlass : MonoBehaviour
 		// that point.
 		Vector3 uv = -Vector3.right * halfWidth + Vector3.up * halfHeight + posCenter;
 		Vector3 units = new Vector3( width, -height, width);
-		Vector3 off = new Vector3(0.0f, 0.0f, playfulzInCamera);
+		Vector3 off = new Vector3(0.0f, 0.0f, zInCamera);
 		Vector3 tlUv = off + uv;
 		Vector2 btnTL= new Vector2(btnUV.xMin, btnUV.yMax);
 

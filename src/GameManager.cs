@@ -7,7 +7,7 @@ using UnionAssets.FLE;
 public class GameManager : MonoBehaviour {
     private static GameManager instance;
 
-    private bool iAP_Notification_Done;
+    private bool iapNotificationDone;
 
     public UI_2D theUI;
     public FloatyTextManager floatyManager;
@@ -22,7 +22,7 @@ public class GameManager : MonoBehaviour {
     [HideInInspector]
     public bool isInitialized;
 
-    private float iAP_Notification_Countdown = 0.5f;
+    private float iapNotificationCountdown = 0.5f;
 
     public int targetFrameRate = 60;
 
@@ -749,11 +749,11 @@ public class GameManager : MonoBehaviour {
 
         // The IAP notice is shown once, about half a second after launch. Its done flag is saved
         // so it never repeats.
-        if (!iAP_Notification_Done && iAP_Notification_Countdown > 0f) {
-            this.iAP_Notification_Countdown -= ct;
-            if (iAP_Notification_Countdown < 0f) {
-                iAP_Notification_Countdown = 0;
-                iAP_Notification_Done = true;
+        if (!iapNotificationDone && iapNotificationCountdown > 0f) {
+            this.iapNotificationCountdown -= ct;
+            if (iapNotificationCountdown < 0f) {
+                iapNotificationCountdown = 0;
+                iapNotificationDone = true;
 
                 AndroidMessage.Create(
                     "Block 64! IAP Notice",
@@ -1242,7 +1242,7 @@ public class GameManager : MonoBehaviour {
         PlayerPrefsFast.SetBool(GardavioUtils.PLAYER_PREF_AD_MADE_PURCHASE_BEFORE, this.adHasMadeRealPurchaseBefore);
         PlayerPrefsFast.SetFloat(GardavioUtils.PLAYER_PREF_AD_TIMER, this.adTimerCountdown);
 
-        PlayerPrefsFast.SetBool(GardavioUtils.PLAYER_PREF_IAPNOTICE_DONE, this.iAP_Notification_Done);
+        PlayerPrefsFast.SetBool(GardavioUtils.PLAYER_PREF_IAPNOTICE_DONE, this.iapNotificationDone);
 
         // Update the crude timer before save.
         lastStoredCrudeCalendarSeconds = GardavioUtils.ComputeCrudeSecsFromTime(System.DateTime.Now);
@@ -1340,7 +1340,7 @@ public class GameManager : MonoBehaviour {
         this.adPercentChartboost = PlayerPrefsFast.GetFloat(GardavioUtils.PLAYER_PREF_PERCENT_CHARTBOOST, this.adPercentChartboost);
         this.adTimerCountdown = PlayerPrefsFast.GetFloat(GardavioUtils.PLAYER_PREF_AD_TIMER, this.adTimerCountdown);
 
-        iAP_Notification_Done = PlayerPrefsFast.GetBool(GardavioUtils.PLAYER_PREF_IAPNOTICE_DONE, false);
+        iapNotificationDone = PlayerPrefsFast.GetBool(GardavioUtils.PLAYER_PREF_IAPNOTICE_DONE, false);
 
         // Load The pnly thing we use for sneaky clock adjustment.
         lastStoredCrudeCalendarSeconds = PlayerPrefsFast.GetFloat(GardavioUtils.PLAYER_PREF_LAST_TIME, this.lastStoredCrudeCalendarSeconds);

@@ -41,8 +41,8 @@ public class TileManager : MonoBehaviour
     public AudioClip audioClearedAllPieces;
     public AudioClip audioWhenPieceIsLegal;
     public float audioDelayBetweenRowSounds = 0.4f;
-    public float delayBeforeNextLegaPieceAudio = 0.0f;
-    public float delayBeforeNextLegaPieceAudioMax = 0.3f;
+    public float delayBeforeNextLegalPieceAudio = 0.0f;
+    public float delayBeforeNextLegalPieceAudioMax = 0.3f;
 
     public float volumeMainMenuMusic = 0.7f;
     public float volumeGameMusic = 1f;
@@ -450,9 +450,9 @@ public class TileManager : MonoBehaviour
     /// </summary>
     public void Initialize()
     {
-        for (int periodicIndex = 0; periodicIndex < explodeGlassEffects.Length; periodicIndex++)
+        for (int effectIndex = 0; effectIndex < explodeGlassEffects.Length; effectIndex++)
         {
-            explodeGlassEffects[periodicIndex].Initialize();
+            explodeGlassEffects[effectIndex].Initialize();
         }
 
         gm.audioManager.PlayMainMenuMusic();
@@ -574,7 +574,7 @@ public class TileManager : MonoBehaviour
             // make sure that we tick up the notification number and animate the diamond, but only
             // after we've reached the end of the tweens (which are taking about 1.5 seconds on
             // a typical playthrough).
-            gm.theUI.delayUpdateDiamondsCountdown = gm.theUI.tweenShopButtonFlytAnimTime;
+            gm.theUI.delayUpdateDiamondsCountdown = gm.theUI.tweenShopButtonFlyAnimTime;
 
             gm.theUI.EnableAndDisableDiamondIndicators();
 
@@ -1315,13 +1315,13 @@ public class TileManager : MonoBehaviour
 
         float delayLocal = 0;
 
-        for (int ColIndex = 0; ColIndex < NUM_ROWSCOLS; ColIndex++)
+        for (int colIndex = 0; colIndex < NUM_ROWSCOLS; colIndex++)
         {
-            if(tempColsCleared[ColIndex])
+            if(tempColsCleared[colIndex])
             {
                 for (int i = 0; i < NUM_ROWSCOLS; i++)
                 {
-                    DoClearAndAnimateTile(ColIndex, i, delayLocal, animationTargetLoc, ref numDiamondsCleared);
+                    DoClearAndAnimateTile(colIndex, i, delayLocal, animationTargetLoc, ref numDiamondsCleared);
                 }
                 delayLocal += audioDelayBetweenRowSounds;
                 // Each later line starts one sound-step later, capped at three steps. Example:
@@ -1330,13 +1330,13 @@ public class TileManager : MonoBehaviour
             }
         }
 
-        for (int RowIndex = 0; RowIndex < NUM_ROWSCOLS; RowIndex++)
+        for (int rowIndex = 0; rowIndex < NUM_ROWSCOLS; rowIndex++)
         {
-            if (tempRowsCleared[RowIndex])
+            if (tempRowsCleared[rowIndex])
             {
                 for (int j = 0; j < NUM_ROWSCOLS; j++)
                 {
-                    DoClearAndAnimateTile(j, RowIndex, delayLocal, animationTargetLoc, ref numDiamondsCleared);
+                    DoClearAndAnimateTile(j, rowIndex, delayLocal, animationTargetLoc, ref numDiamondsCleared);
                 }
                 delayLocal += audioDelayBetweenRowSounds;
                 delayLocal = Mathf.Clamp(delayLocal, 0, 3f*audioDelayBetweenRowSounds);
@@ -1405,18 +1405,18 @@ public class TileManager : MonoBehaviour
                 TileSingle tileIt = tempTilesClearedThatHadDiamonds[clearCounter];
                 for (int i = 0; i < actualUnitsClearedForUpgrade; i++)
                 {
-                    TileDiamond toSpawm = GetNextAvailableDiamond();
-                    if (toSpawm != null)
+                    TileDiamond toSpawn = GetNextAvailableDiamond();
+                    if (toSpawn != null)
                     {
-                        toSpawm.posDesired = tileIt.transform.position;
-                        toSpawm.MarkAsFlyingFromCollection();
+                        toSpawn.posDesired = tileIt.transform.position;
+                        toSpawn.MarkAsFlyingFromCollection();
 
                         // Each gem taken from the pool flies from its source tile to a spot above
                         // the clear point. Gems beyond the pool size are skipped without error.
-                        Vector3 target = new Vector3(diamondStartXPos, animationTargetLoc.y + diamondStartHeight, toSpawm.zTarget);
+                        Vector3 target = new Vector3(diamondStartXPos, animationTargetLoc.y + diamondStartHeight, toSpawn.zTarget);
                         diamondStartXPos += diamondEndWidth;
-                        toSpawm.StartMoveAnimation(audioDelayBetweenRowSounds, audioDelayBetweenRowSounds * i, target);
-                        diamondsAnimating.Add(toSpawm);
+                        toSpawn.StartMoveAnimation(audioDelayBetweenRowSounds, audioDelayBetweenRowSounds * i, target);
+                        diamondsAnimating.Add(toSpawn);
                     }
                 }
             }
@@ -1655,22 +1655,22 @@ public class TileManager : MonoBehaviour
 
     public void HandleTileSingleTappedInBlockDestroyMode(Collider2D collider, Vector2 hitPoint)
     {
-        TileSingle got = collider.GetComponent<TileSingle>();
+        TileSingle tappedTile = collider.GetComponent<TileSingle>();
         // Zaps act only on filled tiles and only while the UI's zap mode is on. Each zap uses one
         // zap, even when no free glass effect was found.
-        if (got != null && got.isFilled == true && gm.theUI.blockDestroyActive == true)
+        if (tappedTile != null && tappedTile.isFilled == true && gm.theUI.blockDestroyActive == true)
         {
-            if(got.myDiamond != null)
+            if(tappedTile.myDiamond != null)
             {
-                got.UnattachDiamond();
+                tappedTile.UnattachDiamond();
             }
-            got.MarkAsUnfilled(gm.skinCurrent.colorUnfilled);
+            tappedTile.MarkAsUnfilled(gm.skinCurrent.colorUnfilled);
 
-            if (theTilesPulsingForBlockDestroy.Contains(got))
+            if (theTilesPulsingForBlockDestroy.Contains(tappedTile))
             {
-                theTilesPulsingForBlockDestroy.Remove(got);
+                theTilesPulsingForBlockDestroy.Remove(tappedTile);
             }
-            got.DoStopPulseTween();
+            tappedTile.DoStopPulseTween();
 
             // Locate an inactive physical distortion, 
             // ew iterating.... whatever!
@@ -1680,7 +1680,7 @@ public class TileManager : MonoBehaviour
                 {
                     // Uses the first idle effect. If all are busy, the tile is still cleared but
                     // gets no explosion.
-                    SetupExplosion(explodeGlassEffects[i], got);
+                    SetupExplosion(explodeGlassEffects[i], tappedTile);
 
                     gm.audioManager.PlayOneShot(audioGlassExplodePart1);
                     // The second half of the glass sound plays from DoUpdate once this timer runs
@@ -2393,13 +2393,13 @@ public class TileManager : MonoBehaviour
     // THIS is iportant. You can use the dragHighlight value to determine the drop target from this point.
     public void HandlePlaceableTapped(Collider2D collider, Vector2 hitPoint)
     {
-        TilePlaceable got = collider.GetComponent<TilePlaceable>();
+        TilePlaceable tappedPlaceable = collider.GetComponent<TilePlaceable>();
         // A new pick-up is ignored while a piece is already held, a slot is empty, or the
         // game-over sequence is running.
-        if (got != null && got.isHidden == false && endIsInProgress == false && curDraggingPlaceable == null)
+        if (tappedPlaceable != null && tappedPlaceable.isHidden == false && endIsInProgress == false && curDraggingPlaceable == null)
         {
             // That's a pretty magical statement. We fetched the placeable tapped.
-            curDraggingPlaceable = got;
+            curDraggingPlaceable = tappedPlaceable;
             isCurrentlyDragging = true;
 
             // But we need to make sure that the size of the dragged piece is considered
@@ -2522,10 +2522,10 @@ public class TileManager : MonoBehaviour
             {
                 // The legal-position sound plays only when the snap cell changes and its cooldown
                 // has run out.
-                if (delayBeforeNextLegaPieceAudio <= 0f)
+                if (delayBeforeNextLegalPieceAudio <= 0f)
                 {
                     gm.audioManager.PlayOneShot(audioWhenPieceIsLegal);
-                    delayBeforeNextLegaPieceAudio = delayBeforeNextLegaPieceAudioMax;
+                    delayBeforeNextLegalPieceAudio = delayBeforeNextLegalPieceAudioMax;
                 }
             }
 
@@ -2576,9 +2576,9 @@ public class TileManager : MonoBehaviour
             placeableAnimInCountdown = 0f;
         }
 
-        if (delayBeforeNextLegaPieceAudio > 0)
+        if (delayBeforeNextLegalPieceAudio > 0)
         {
-            delayBeforeNextLegaPieceAudio -= deltaTime;
+            delayBeforeNextLegalPieceAudio -= deltaTime;
         }
 
         UpdateSpecialScoreAnimation(deltaTime);
@@ -3258,9 +3258,9 @@ public class TileManager : MonoBehaviour
 
     public void SetupTutorialTileData()
     {
-        bool vertLooper = false;
-        bool horizLooper = false;
-        bool cornerLooper = false;
+        bool isInVerticalArm = false;
+        bool isInHorizontalArm = false;
+        bool isInMiddle = false;
         for (int i = 0; i < NUM_ROWSCOLS; i++)
         {
             for (int j = 0; j < NUM_ROWSCOLS; j++)
@@ -3268,15 +3268,15 @@ public class TileManager : MonoBehaviour
 
                 // Columns 3-4 and rows 3-4 form a plus. Its arms are filled, its middle 2x2 is
                 // left open, and every other tile is hidden.
-                vertLooper = (i == 3 || i == 4);
-                horizLooper = (j == 3 || j == 4);
-                cornerLooper = (vertLooper && horizLooper);
+                isInVerticalArm = (i == 3 || i == 4);
+                isInHorizontalArm = (j == 3 || j == 4);
+                isInMiddle = (isInVerticalArm && isInHorizontalArm);
 
                 // Fill the two middle rows and columns EXCEPT the four middle tiles,
                 // leave the four middle tiles empty and hide everything else.
-                if (!cornerLooper)
+                if (!isInMiddle)
                 {
-                    if (vertLooper || horizLooper)
+                    if (isInVerticalArm || isInHorizontalArm)
                     {
                         PlaceableType fillType = GetRandomPlaceableType();
                         theTiles[i, j].FillWithColor(fillType.myColor, fillType.myType);
@@ -3284,7 +3284,7 @@ public class TileManager : MonoBehaviour
                     }
                 }
 
-                if (cornerLooper)
+                if (isInMiddle)
                 {
                     theTiles[i, j].MarkAsUnfilled(gm.skinCurrent.colorUnfilled);
                 }

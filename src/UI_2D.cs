@@ -38,7 +38,7 @@ public class UI_2D : MonoBehaviour
 	public float ballTimeToHidePlayWhileWaitingForAd = 5.0f;
 	
 	public RectTransform menuShopBtnFlyImageCopy;
-	public float tweenShopButtonFlytAnimTime = 1.2f;
+	public float tweenShopButtonFlyAnimTime = 1.2f;
 	private GardavioUITweener tweenShopButtonFly;
 	
 	public Text debugString1;
@@ -643,7 +643,7 @@ public class UI_2D : MonoBehaviour
 			tweenShopButtonFly.endValue = diamondIcon.GetComponent<RectTransform>().position;
 			tweenShopButtonFly.isAPunch = false;
 			tweenShopButtonFly.isPositionTween = true;
-			tweenShopButtonFly.DoStart(0f, tweenShopButtonFlytAnimTime);
+			tweenShopButtonFly.DoStart(0f, tweenShopButtonFlyAnimTime);
 			
 			menuShopBtn.gameObject.SetActive(false);
 			diamondIcon.enabled = false;
