@@ -9,12 +9,12 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 15-21: time away, store and board buttons, timed ads and the server's ad settings, Escape,
+/// Time away, store and board buttons, timed ads and the server's ad settings, Escape,
 /// floating texts, the analytics picker names and the developer helpers.
 /// </summary>
 public class AppJobTests
 {
-    // Job 15: the free-gems cooldown started by watching the ad runs on while the app is closed.
+    // The free-gems cooldown started by watching the ad runs on while the app is closed.
     [Fact]
     public void FreeGemsCooldownRunsOnWhileTheAppIsClosed()
     {
@@ -29,7 +29,7 @@ public class AppJobTests
         Assert.Equal("Ready in\n10 mins\n", Sim.Panel(gm, gm.upgradeFreeDiamonds).uiButtonText.text);
     }
 
-    // Job 16: Rate and More open the store pages; past the first achievement score the
+    // Rate and More open the store pages; past the first achievement score the
     // Leaderboard and Achievements buttons show the boards.
     [Fact]
     public void MenuButtonsOpenStorePagesAndBoards()
@@ -41,7 +41,7 @@ public class AppJobTests
         Assert.Contains("[achievements] ", Sim.Printed(() => Sim.Click(ui.menuAchievementBtn)));
     }
 
-    // Job 16: at exactly the first achievement score the board buttons stay hidden.
+    // At exactly the first achievement score the board buttons stay hidden.
     [Fact]
     public void BoardButtonsStayHiddenAtTheFirstThreshold()
     {
@@ -51,7 +51,7 @@ public class AppJobTests
         Assert.False(ui.menuAchievementBtn.gameObject.activeInHierarchy);
     }
 
-    // Job 16: signed out, the board buttons sign in instead of showing; once signed in they show.
+    // Signed out, the board buttons sign in instead of showing; once signed in they show.
     [Fact]
     public void SignedOutBoardButtonsSignInFirst()
     {
@@ -64,7 +64,7 @@ public class AppJobTests
         Assert.Contains("[leaderboard] ", Sim.Printed(() => Sim.Click(gm.theUI.menuLeaderboardBtn)));
     }
 
-    // Job 17: a game that ends with the ad timer run out shows the network its weight picks
+    // A game that ends with the ad timer run out shows the network its weight picks
     // (Chartboost shows nothing here) and rearms the timer (330 s plus up to 40); before the timer
     // runs out, no ad.
     [Theory]
@@ -91,7 +91,7 @@ public class AppJobTests
         Assert.InRange(gm.adTimerCountdown, 90f, 370f);
     }
 
-    // Job 7: the eighth finished game asks for a rating instead of showing a timed ad.
+    // The eighth finished game asks for a rating instead of showing a timed ad.
     [Fact]
     public void EighthGameAsksForARatingInsteadOfAnAd()
     {
@@ -103,7 +103,7 @@ public class AppJobTests
         Assert.DoesNotContain("[ad]", printed);
     }
 
-    // Job 17: the server's ad settings replace the defaults: after the next timed ad the timer
+    // The server's ad settings replace the defaults: after the next timed ad the timer
     // rearms from the server's 120 s interval (plus up to 40 s), not the default 330 s.
     [Fact]
     public void ServerAdIntervalPacesTheNextTimedAd()
@@ -127,7 +127,7 @@ public class AppJobTests
         }
     }
 
-    // Job 18: Escape closes the open shop (held briefly, it does not also quit); with no menu
+    // Escape closes the open shop (held briefly, it does not also quit); with no menu
     // open it quits.
     [Fact]
     public void EscapeClosesTheShopThenQuits()
@@ -141,7 +141,7 @@ public class AppJobTests
         Assert.True(Application.isQuitRequested);
     }
 
-    // Job 19: a line clear punches the score pop-up in place, then flies it to the score; on
+    // A line clear punches the score pop-up in place, then flies it to the score; on
     // arrival the pop-up is put away and the score flashes with the new total.
     [Fact]
     public void ScorePopupPunchesThenFliesAndNotifiesOnArrival()
@@ -161,7 +161,7 @@ public class AppJobTests
         Assert.Equal(gm.skinCurrent.colorScoreFlash, gm.theUI.scoreTextNew.color);
     }
 
-    // Job 19: ShowFloatyText shows a pooled label that fades out; the next text reuses it.
+    // ShowFloatyText shows a pooled label that fades out; the next text reuses it.
     [Fact]
     public void FloatyTextFadesAndItsLabelIsReused()
     {
@@ -180,7 +180,7 @@ public class AppJobTests
         Assert.Equal(1f, label.color.a);
     }
 
-    // Job 20: picker names start with "-" (unless left out), and repeated names stay distinct by
+    // Picker names start with "-" (unless left out), and repeated names stay distinct by
     // one more trailing space each.
     [Fact]
     public void StudioAndGameNamesForAPicker()
@@ -196,7 +196,7 @@ public class AppJobTests
         Assert.Equal(new[] { "-" }, Studio.GetGameNames(1, studios));
     }
 
-    // Job 20: with no studio list the pickers still get the one "-" entry.
+    // With no studio list the pickers still get the one "-" entry.
     [Fact]
     public void PickerNamesOfNoStudios()
     {
@@ -204,7 +204,7 @@ public class AppJobTests
         Assert.Equal(new[] { "-" }, Studio.GetGameNames(0, null));
     }
 
-    // Job 21: DevCyclePieces deals a fresh set mid-game; a piece held at a legal snap is dropped
+    // DevCyclePieces deals a fresh set mid-game; a piece held at a legal snap is dropped
     // first, so letting go places nothing.
     [Fact]
     public void DevCyclePiecesDealsAFreshSetAndDropsTheHeldPiece()
@@ -220,7 +220,7 @@ public class AppJobTests
         Assert.Null(tm.curDraggingPlaceable);
     }
 
-    // Job 21: DEBUG_EndGameAndReset clears gems, games played and bought upgrades, and the shop
+    // DEBUG_EndGameAndReset clears gems, games played and bought upgrades, and the shop
     // then lists each upgrade once.
     [Fact]
     public void DebugResetClearsProgressAndTheShopListsEachUpgradeOnce()

@@ -22,7 +22,7 @@ public class BoardRuleTests
         PlaceableType.TYPE.FOUR_T_RIGHT, PlaceableType.TYPE.FIVE,
     };
 
-    // (a) Legality and filling per shape at the board edges.
+    // Legality and filling per shape at the board edges.
 
     // The held shape fits at each corner where its drawn cells stay on the board, not one step
     // further out, not with any one of its cells taken; it fills exactly its drawn cells, and a gem
@@ -81,7 +81,7 @@ public class BoardRuleTests
         }
     }
 
-    // (b) Line clears, combo points and gem credit.
+    // Line clears, combo points and gem credit.
 
     // The dropped piece completes rows and columns 0..n-1, holding two gems: a row and a column
     // score combo 2 and credit 2 gems x 2 lines; four lines score the top tier and clear the whole
@@ -138,7 +138,7 @@ public class BoardRuleTests
         Assert.Equal(bought ? 0 : 8, Cells(tm, t => t.isFilled).Length);
     }
 
-    // (c) The gem schedule.
+    // The gem schedule.
 
     // Dealt pieces carry gems once the gap runs out (5 from the scene, then table entries 1 and 2:
     // 7 and 5), never in the first game; a bought start bonus forces one on the first piece dealt.
@@ -174,7 +174,7 @@ public class BoardRuleTests
         Assert.Equal(new[] { 2, 4, 3 }, new[] { gems[1] - gems[0], gems[2] - gems[1], gems[3] - gems[2] });
     }
 
-    // (d) The end sequence and the tutorial hand.
+    // The end sequence and the tutorial hand.
 
     // No piece fits: with a zap left the countdown shows and the game waits out the window; with
     // none it goes straight to the end menu.

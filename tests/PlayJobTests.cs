@@ -6,12 +6,12 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One test per playing job (DESIGN.md jobs 1-8): start, play, drag and drop, clear and score,
+/// One test per playing job: start, play, drag and drop, clear and score,
 /// deal again, gems, game over and zap.
 /// </summary>
 public class PlayJobTests
 {
-    // Job 1: the main menu comes up with its music, the one-time IAP notice, sign-in, ads, store and server poll.
+    // The main menu comes up with its music, the one-time IAP notice, sign-in, ads, store and server poll.
     [Fact]
     public void StartBringsUpTheMainMenuAndTheServices()
     {
@@ -34,7 +34,7 @@ public class PlayJobTests
         Assert.DoesNotContain("IAP Notice", Sim.Printed(() => { Sim.Restart(); Sim.Run(2f); }));
     }
 
-    // Job 2: the first game is the tutorial (plus-shaped board, one 2x2 piece, the hand), which the
+    // The first game is the tutorial (plus-shaped board, one 2x2 piece, the hand), which the
     // square clears for 100 points; a later game deals three pieces on the whole board.
     [Fact]
     public void FirstGameIsTheTutorialAndLaterGamesDealThree()
@@ -63,7 +63,7 @@ public class PlayJobTests
         Assert.All(gm.tileManager.theTiles.Cast<TileSingle>(), t => Assert.True(t.CanFill()));
     }
 
-    // Job 3: a legal drop fills the cells under the piece; an illegal one sends it back to its slot
+    // A legal drop fills the cells under the piece; an illegal one sends it back to its slot
     // with the error sound and fills nothing.
     [Fact]
     public void DropFillsWhereLegalAndSendsThePieceBackWhereNot()
@@ -85,7 +85,7 @@ public class PlayJobTests
         Assert.False(tm.theTiles[5, 5].isFilled || tm.theTiles[6, 5].isFilled || tm.theTiles[5, 6].isFilled);
     }
 
-    // Job 4: a full row clears for scoreForNumRows[0] points, the score text follows, and passing
+    // A full row clears for scoreForNumRows[0] points, the score text follows, and passing
     // the first threshold reports the first achievement.
     [Fact]
     public void FullRowClearsScoresAndReportsTheAchievement()
@@ -106,7 +106,7 @@ public class PlayJobTests
         Assert.Contains(GardavioUtils.ACHIEVEMENT_ID_1, Sim.Printed(() => GooglePlayManager.instance.showAchievementsUI()));
     }
 
-    // Job 5: placing the last of the three pieces brings a new set of three.
+    // Placing the last of the three pieces brings a new set of three.
     [Fact]
     public void PlacingTheLastOfThreePiecesDealsANewSet()
     {
@@ -125,7 +125,7 @@ public class PlayJobTests
         Assert.True(tm.theTiles[0, 0].isFilled && tm.theTiles[2, 0].isFilled && tm.theTiles[4, 0].isFilled);
     }
 
-    // Job 6: a gem on a dealt piece moves to the board cell it lands on; clearing that line credits
+    // A gem on a dealt piece moves to the board cell it lands on; clearing that line credits
     // the gem and the gem text shows the new count.
     [Fact]
     public void GemMovesToTheBoardAndClearingItsLineCreditsIt()
@@ -153,7 +153,7 @@ public class PlayJobTests
         Assert.Equal("1", gm.theUI.diamondText.text);
     }
 
-    // Job 7: with no legal move and no zaps the game ends: the end menu shows SCORE/HIGH, the
+    // With no legal move and no zaps the game ends: the end menu shows SCORE/HIGH, the
     // leaderboard gets the score and the high score is kept across a restart.
     [Fact]
     public void NoLegalMoveEndsTheGameAndKeepsTheHighScore()
@@ -191,7 +191,7 @@ public class PlayJobTests
         Assert.Equal("HIGH  150", gm.theUI.ballEndGameScoreHigh.text);
     }
 
-    // Job 8: the zap button enters block-destroy mode; tapping a filled tile clears it with the
+    // The zap button enters block-destroy mode; tapping a filled tile clears it with the
     // glass explosion and uses the zap.
     [Fact]
     public void ZapClearsATappedTileAndUsesOneZap()

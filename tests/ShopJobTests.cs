@@ -5,12 +5,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 9-14: the upgrade shop, skins, free gems, in-app purchases, the sound and music toggles,
+/// The upgrade shop, skins, free gems, in-app purchases, the sound and music toggles,
 /// save and resume.
 /// </summary>
 public class ShopJobTests
 {
-    // Job 9: the General tab lists buyable upgrades by name, then grayed ones; a panel's button buys with gems or refuses.
+    // The General tab lists buyable upgrades by name, then grayed ones; a panel's button buys with gems or refuses.
     [Fact]
     public void ShopBuysWithGemsAndRefusesWhenShort()
     {
@@ -34,7 +34,7 @@ public class ShopJobTests
         Assert.True(gm.theUI.blockDestroyButtonRoot.gameObject.activeInHierarchy);
     }
 
-    // Job 10: buy a skin, change back to an owned one, cycle; the board follows the skin.
+    // Buy a skin, change back to an owned one, cycle; the board follows the skin.
     [Fact]
     public void SkinsAreBoughtChangedAndCycled()
     {
@@ -59,7 +59,7 @@ public class ShopJobTests
         Assert.Equal(gm.theSkins[1].colorUnfilled, BoardColour(gm));
     }
 
-    // Job 11: the free gems come after the rewarded ad (a buyer skips the ad), then the button cools down.
+    // The free gems come after the rewarded ad (a buyer skips the ad), then the button cools down.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -80,7 +80,7 @@ public class ShopJobTests
         AssertGemsFlewFrom(gm, free, "10");
     }
 
-    // Job 12: a gem pack goes through billing; unpaid gives a message and no gems, paid credits them.
+    // A gem pack goes through billing; unpaid gives a message and no gems, paid credits them.
     [Fact]
     public void GemPackIsCreditedOnlyWhenPaid()
     {
@@ -103,7 +103,7 @@ public class ShopJobTests
         AssertGemsFlewFrom(gm, pack, "100");
     }
 
-    // Job 12: the paid 10-day pack starts the reward, which gives 50 gems in the next game.
+    // The paid 10-day pack starts the reward, which gives 50 gems in the next game.
     [Fact]
     public void TenDayPackGivesFiftyGemsInTheNextGame()
     {
@@ -122,7 +122,7 @@ public class ShopJobTests
         Assert.Equal(9, gm.purchase10DayNumDaysRemaining);
     }
 
-    // Job 13: the toggles switch sound and music off, stay off after a restart, and music moves to the next track.
+    // The toggles switch sound and music off, stay off after a restart, and music moves to the next track.
     [Fact]
     public void TogglesSurviveRestartAndMusicMovesOn()
     {
@@ -144,7 +144,7 @@ public class ShopJobTests
         Assert.True(gm.audioSourceMusic.isPlaying);
     }
 
-    // Job 14: a game in progress comes back after a restart with gems, scores, upgrades and skin,
+    // A game in progress comes back after a restart with gems, scores, upgrades and skin,
     // also when the restart is the first run of a new app version.
     [Theory]
     [InlineData(false)]
@@ -179,7 +179,7 @@ public class ShopJobTests
         Assert.Equal("B1", gm.skinCurrent.skinID);
     }
 
-    // Job 14: a saved score edited while the app was closed is replaced on load; an honest one stays.
+    // A saved score edited while the app was closed is replaced on load; an honest one stays.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

@@ -15,7 +15,7 @@ public class ShopRuleTests : IDisposable
         Sim.ServerReply = null;
     }
 
-    // (a) Upgrades: unlock, gray, cap and the shop's sort order. The fresh list and the skin
+    // Upgrades: unlock, gray, cap and the shop's sort order. The fresh list and the skin
     // count rule are pinned by ShopJobTests.
 
     [Fact]
@@ -43,7 +43,7 @@ public class ShopRuleTests : IDisposable
         Assert.Equal("Diagonals:buy, Gem Rate 1:buy, Start Bonus 1:buy, Zap 1:buy, Start Bonus 2:gray, Zap 2:gray, Gem Rate 2:done", Shown(gm));
     }
 
-    // (b) The studio server's reply: STATUS_GOOD=secs=native=unity=chartboost.
+    // The studio server's reply: STATUS_GOOD=secs=native=unity=chartboost.
 
     [Fact]
     public void GoodServerReplyReplacesAdDefaultsAndIsSaved()
@@ -81,7 +81,7 @@ public class ShopRuleTests : IDisposable
         Assert.InRange(countDown, 590f, 600f);
     }
 
-    // (c) The edited-score check on load (edited and honest saves: ShopJobTests).
+    // The edited-score check on load (edited and honest saves: ShopJobTests).
 
     [Fact]
     public void SavedScoreOver10000IsAlwaysReplaced()
@@ -93,7 +93,7 @@ public class ShopRuleTests : IDisposable
         Assert.True(score >= 800f && score <= 1198f && score % 2f == 0f, "score " + score);
     }
 
-    // (d) The daily reward of the 10-day pack.
+    // The daily reward of the 10-day pack.
 
     // In a game (outside one it waits: ShopJobTests); the gems show once the reward animation lands.
     [Theory]
